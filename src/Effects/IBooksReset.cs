@@ -1,0 +1,10 @@
+namespace RedRisingCards.Effects
+{
+    /// <summary>
+    /// Implementers clear their per-round state when BooksReset is called.
+    /// </summary>
+    internal interface IBooksReset
+    {
+        void BooksReset();
+    }
+}

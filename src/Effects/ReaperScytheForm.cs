@@ -1,0 +1,9 @@
+namespace RedRisingCards.Effects
+{
+    public class ReaperScytheForm : StackingEffect
+    {
+        public ReaperScytheForm()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace RedRisingCards.Maps
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    internal sealed class MapKitDataAttribute : Attribute { }
+}
