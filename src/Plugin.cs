@@ -708,7 +708,7 @@ namespace RedRisingCards {
                     // after a game update changes a signature. That target then reports MISSING
                     // instead of throwing.
                     if (targets[i] != null) {
-                        Patches info = Harmony.GetPatchInfo(targets[i]);
+                        HarmonyLib.Patches info = Harmony.GetPatchInfo(targets[i]);
                         // GetPatchInfo returns null for a method that nobody has patched.
                         if (info != null) {
                             foreach (Patch patch in info.Prefixes) {

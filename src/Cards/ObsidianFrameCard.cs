@@ -34,7 +34,7 @@ namespace RedRisingCards.Cards
         /// </summary>
         protected override CardInfoStat[] GetStats() => new CardInfoStat[]
         {
-            new CardInfoStat { positive = true, stat = "Health", amount = $"+{(Plugin.ObsidianHealth.Value - 1f) * 100f:0}%", simepleAmount = CardInfoStat.SimpleAmount.aLot },
+            new CardInfoStat { positive = true, stat = "Health", amount = $"+{(Plugin.ObsidianHealth.Value - 1f) * 100f:0}%", simepleAmount = CardInfoStat.SimpleAmount.aLotOf },
             new CardInfoStat { positive = true, stat = "Regeneration", amount = $"+{Plugin.ObsidianRegen.Value:0}/s", simepleAmount = CardInfoStat.SimpleAmount.notAssigned },
             new CardInfoStat { positive = true, stat = "Damage", amount = $"+{(Plugin.ObsidianDamage.Value - 1f) * 100f:0}%", simepleAmount = CardInfoStat.SimpleAmount.Some }
         };

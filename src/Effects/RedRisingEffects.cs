@@ -251,7 +251,7 @@ namespace RedRisingCards.Effects
             try
             {
                 glow = Visuals.MakeWorldSprite("RR_SeekerGlow", transform, Visuals.GlowSprite,
-                    GildedSeekerEffect.Gold, gameObject.layer, sortingOrder: 12);
+                    GildedSeekerEffect.Gold, gameObject.layer, order: 12);
                 glow.sortingLayerName = "Front";
             }
             catch

@@ -303,8 +303,10 @@ namespace RedRisingCards.Terrain
             // ordered.
             seed.Sort();
             // visited is shared across seeds, so a cell already reached from an earlier seed is
-            // not searched again.
+            // not searched again. Small regions are erased as soon as they are found, so a solid
+            // cell that an earlier search marked belongs to a big region, and so does this one.
             var visited = new System.Collections.Generic.HashSet<int>();
+            var current = new System.Collections.Generic.HashSet<int>();
             var stack = new System.Collections.Generic.List<int>();
             var comp = new System.Collections.Generic.List<int>(minSize);
             int erased = 0;
@@ -313,7 +315,14 @@ namespace RedRisingCards.Terrain
                 int start = seed[s];
                 if (cells[start] == 0 || !visited.Add(start)) continue;
                 comp.Clear(); stack.Clear(); stack.Add(start);
+                current.Clear(); current.Add(start);
                 bool big = false;
+                void Reach(int n)
+                {
+                    if (cells[n] == 0) return;
+                    if (visited.Add(n)) { current.Add(n); stack.Add(n); }
+                    else if (!current.Contains(n)) big = true;
+                }
                 while (stack.Count > 0)
                 {
                     int i = stack[stack.Count - 1]; stack.RemoveAt(stack.Count - 1);
@@ -322,10 +331,11 @@ namespace RedRisingCards.Terrain
                     // big area costs at most 6 pops.
                     if (comp.Count >= minSize) { big = true; break; }
                     int px = i % nx, py = i / nx;
-                    if (px > 0 && cells[i - 1] != 0 && visited.Add(i - 1)) stack.Add(i - 1);
-                    if (px < nx - 1 && cells[i + 1] != 0 && visited.Add(i + 1)) stack.Add(i + 1);
-                    if (py > 0 && cells[i - nx] != 0 && visited.Add(i - nx)) stack.Add(i - nx);
-                    if (py < ny - 1 && cells[i + nx] != 0 && visited.Add(i + nx)) stack.Add(i + nx);
+                    if (px > 0) Reach(i - 1);
+                    if (px < nx - 1) Reach(i + 1);
+                    if (py > 0) Reach(i - nx);
+                    if (py < ny - 1) Reach(i + nx);
+                    if (big) break;
                 }
                 if (big) continue;
                 for (int c = 0; c < comp.Count; c++)
