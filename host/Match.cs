@@ -122,7 +122,7 @@ namespace RedRisingCards.Host {
                 var texts = row.GetComponentsInChildren<TMPro.TMP_Text>();
                 lines.Add($"stat \"{texts[0].text}\" size {F(texts[0].fontSize)} | \"{texts[1].text}\" size {F(texts[1].fontSize)}");
             }
-            UnityEngine.Object.DestroyImmediate(face.gameObject);
+            UnityEngine.Object.DestroyImmediate(face.transform.root.gameObject);
             return lines;
         }
 

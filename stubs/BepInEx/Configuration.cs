@@ -46,7 +46,7 @@ namespace BepInEx.Configuration {
         protected ConfigEntryBase(ConfigDefinition definition, Type type, object defaultValue, ConfigDescription description) {
             Definition = definition; SettingType = type; DefaultValue = defaultValue; Description = description;
         }
-        internal string Serialize() => Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
+        internal string Serialize() => BoxedValue is bool b ? (b ? "true" : "false") : Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
         internal void Deserialize(string text) {
             try { BoxedValue = Convert.ChangeType(text, SettingType, CultureInfo.InvariantCulture); } catch (FormatException) { }
         }

@@ -105,10 +105,14 @@ public class CardInfoDisplayer : MonoBehaviour {
     public TextMeshProUGUI nameText, effectText;
     public GameObject grid, statObject, chargeObj;
 
-    /// <summary>Builds the face as the game's card prefab lays it out.</summary>
+    /// <summary>Spawns a copy of the card with its face laid out as the game's card prefab.</summary>
     public static CardInfoDisplayer Create(CardInfo card) {
+        var spawned = new GameObject(card.cardName + "(Clone)");
+        CardInfo info = spawned.AddComponent<CardInfo>();
+        info.cardName = card.cardName;
+        info.sourceCard = card.sourceCard ?? card;
         var root = new GameObject("CardBase", typeof(RectTransform));
-        root.transform.SetParent(card.transform, false);
+        root.transform.SetParent(spawned.transform, false);
         var d = root.AddComponent<CardInfoDisplayer>();
         d.nameText = Text(root.transform, "Name", 300f, 60f, 36f);
         d.nameText.enableWordWrapping = false;
