@@ -97,7 +97,7 @@ public class CharacterData : MonoBehaviour {
     public float sinceGrounded, sinceJump = 10f, sinceWallGrab = 10f;
     public int currentJumps = 1, jumps = 1;
     public Vector3 aimDirection = Vector3.right;
-    public const float BaseMoveSpeed = 10f;
+    public const float AirMovement = 2.72f;
 
     internal void Bind() {
         player = GetComponent<Player>();
@@ -123,18 +123,17 @@ public class CharacterData : MonoBehaviour {
         if (input.aimDirection.sqrMagnitude > 0.01f) aimDirection = input.aimDirection.normalized;
     }
 
-    // The game's movement: input steers the horizontal speed toward the run speed.
+    // The game's movement: input pushes sideways each physics tick; the velocity's drag sets
+    // the top speed (about 17 units/second).
     private void FixedUpdate() {
         if (dead || isStunned) return;
-        float target = input.direction.x * BaseMoveSpeed * stats.movementSpeed;
-        float accel = (isGrounded ? 120f : 60f) * Time.fixedDeltaTime;
-        if (Mathf.Abs(input.direction.x) > 0.01f) playerVel.velocity.x = Mathf.MoveTowards(playerVel.velocity.x, target, accel);
-        else if (isGrounded) playerVel.velocity.x = Mathf.MoveTowards(playerVel.velocity.x, 0f, accel);
+        playerVel.velocity.x += input.direction.x * AirMovement * stats.movementSpeed * TimeHandler.timeScale;
     }
 }
 
 public class PlayerVelocity : MonoBehaviour {
-    public const float BuiltInGravity = 20f, Mass = 100f;
+    // Drag takes this share of the sideways speed each physics tick.
+    public const float BuiltInGravity = 20f, Mass = 100f, SideDrag = 0.16f;
     internal Vector2 velocity;
     internal bool simulated = true, isKinematic;
     public Vector2 Velocity => velocity;
@@ -145,6 +144,7 @@ public class PlayerVelocity : MonoBehaviour {
         float dt = Time.fixedDeltaTime;
         velocity += Vector2.down * BuiltInGravity * dt;
         transform.position += (Vector3)(velocity * dt * TimeHandler.timeScale);
+        velocity.x *= 1f - SideDrag * TimeHandler.timeScale;
     }
 
     public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) =>
@@ -155,12 +155,12 @@ public class Gravity : MonoBehaviour {
     public float gravityForce = 30f;
     private PlayerVelocity vel;
     private CharacterData data;
-    private void Awake() { vel = GetComponent<PlayerVelocity>(); }
 
     // Extra pull while airborne, on top of the velocity's built-in gravity.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void FixedUpdate() {
         data = data ?? GetComponent<CharacterData>();
+        vel = vel ?? GetComponent<PlayerVelocity>();
         if (vel == null || data == null || data.isGrounded || !vel.simulated || vel.isKinematic) return;
         vel.velocity += Vector2.down * gravityForce * Time.fixedDeltaTime;
     }

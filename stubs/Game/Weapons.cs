@@ -187,11 +187,15 @@ public class RayCastTrail : MonoBehaviour {
         }
     }
 
+    // Terrain is met by a thin ray; players by a cast of the bullet's size.
     private List<RaycastHit2D> CastAll(Vector2 from, Vector2 step, float radius) {
         var buffer = new RaycastHit2D[16];
-        int n = Physics2D.CircleCastNonAlloc(from, radius, step, buffer, step.magnitude, mask);
         var list = new List<RaycastHit2D>();
+        int n = Physics2D.RaycastNonAlloc(from, step, buffer, step.magnitude, mask & ~playerMask);
         for (int i = 0; i < n; i++) if (!buffer[i].collider.isTrigger) list.Add(buffer[i]);
+        n = Physics2D.CircleCastNonAlloc(from, radius, step, buffer, step.magnitude, mask & playerMask);
+        for (int i = 0; i < n; i++) if (!buffer[i].collider.isTrigger) list.Add(buffer[i]);
+        list.Sort((x, y) => x.distance.CompareTo(y.distance));
         return list;
     }
 }
