@@ -33,7 +33,7 @@ public class WeaponHandler : MonoBehaviour {
 }
 
 public class Gun : MonoBehaviour {
-    public const float BaseDamage = 55f, BaseSpeed = 40f, BaseBulletGravity = 30f, BaseForce = 1500f;
+    public const float BaseDamage = 55f, BaseSpeed = 60f, BaseBulletGravity = 20f, BaseForce = 1500f;
     public Player player;
     public Transform shootPosition;
     public float damage = 1f, bulletDamageMultiplier = 1f, attackSpeed = 0.3f, attackSpeedMultiplier = 1f;
@@ -135,7 +135,7 @@ public class SFPolygon : MonoBehaviour { }
 
 public class MoveTransform : MonoBehaviour {
     public Vector3 velocity, localForce, worldForce;
-    public float gravity = 30f, drag;
+    public float gravity = Gun.BaseBulletGravity, drag;
 
     private void Update() {
         float dt = TimeHandler.deltaTime;

@@ -31,6 +31,32 @@ namespace RedRisingCards.Tests
             return match;
         }
 
+        /// <summary>
+        /// A thick floor (top at y -1.5), the owner at x -4 and a foe at foeX, both standing and
+        /// aiming right; the foe can take 1000 damage.
+        /// </summary>
+        internal static (Match match, Player me, Player foe) Duel(float foeX, params string[] cards)
+        {
+            Match match = Arena();
+            match.AddGround(0f, -4f, 80f, 5f);
+            Player me = match.AddPlayer(-4f, 0f);
+            Player foe = match.AddPlayer(foeX, 0f);
+            foreach (string card in cards) match.Pick(me, card);
+            match.Advance(0.5f);
+            foe.data.maxHealth = foe.data.health = 1000f;
+            match.Aim(me, 1f, 0f);
+            return (match, me, foe);
+        }
+
+        /// <summary>Puts the player back at x on the floor, at rest.</summary>
+        internal static void Place(Player p, float x)
+        {
+            p.transform.position = new UnityEngine.Vector3(x, -0.8f, 0f);
+            p.data.playerVel.AddForce(-p.data.playerVel.Velocity * PlayerVelocity.Mass, UnityEngine.ForceMode2D.Impulse);
+        }
+
+        internal static float Lost(Player p) => p.data.maxHealth - p.data.health;
+
         /// <summary>Runs the host program in its own process on a script and a root folder; returns what it printed.</summary>
         internal static string RunHost(string root, string script)
         {
