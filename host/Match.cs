@@ -31,6 +31,7 @@ namespace RedRisingCards.Host {
             game.AddComponent<TimeHandler>();
             Chainloader.Start(new[] { typeof(MapsExt.MapsExtended).Assembly, typeof(Plugin).Assembly });
             loaded = new Match();
+            World.FrameEnded += loaded.ClearOneFrameInputs;
             World.Frame();
             loaded.NewArena();
             return loaded;
@@ -69,19 +70,13 @@ namespace RedRisingCards.Host {
 
         /// <summary>A new hand for that player after the game's pause between hands.</summary>
         public List<string> Offer(Player player, int count = 5) {
-            Advance(1.1f);
+            World.Advance(1.1f);
             return CardChoice.instance.DealHand(player.playerID, 1, count)
                 .Select(go => go != null ? go.GetComponent<CardInfo>().cardName : "(none)").ToList();
         }
 
-        /// <summary>Advances the world by whole frames; one-frame inputs are cleared after each frame.</summary>
-        public void Advance(float seconds) {
-            int frames = Math.Max(1, (int)Math.Round(seconds / World.FrameTime));
-            for (int i = 0; i < frames; i++) Frame();
-        }
-
-        public void Frame() {
-            World.Frame();
+        // One-frame inputs (a press, a release) last for the frame they were given in.
+        private void ClearOneFrameInputs() {
             foreach (Player p in Players) {
                 if (p == null) continue;
                 GeneralInput input = p.data.input;
@@ -93,15 +88,15 @@ namespace RedRisingCards.Host {
         public void Fire(Player p, float seconds = 0f) {
             GeneralInput input = p.data.input;
             input.shootWasPressed = input.shootIsPressed = true;
-            Frame();
-            if (seconds > World.FrameTime) Advance(seconds - World.FrameTime);
+            World.Frame();
+            if (seconds > World.FrameTime) World.Advance(seconds - World.FrameTime);
             input.shootIsPressed = false;
             input.shootWasReleased = true;
-            Frame();
+            World.Frame();
         }
 
-        public void Block(Player p) { p.data.input.shieldWasPressed = true; Frame(); }
-        public void Jump(Player p) { p.data.input.jumpWasPressed = true; Frame(); }
+        public void Block(Player p) { p.data.input.shieldWasPressed = true; World.Frame(); }
+        public void Jump(Player p) { p.data.input.jumpWasPressed = true; World.Frame(); }
         public void Aim(Player p, float x, float y) => p.data.input.aimDirection = new Vector3(x, y, 0f).normalized;
         public void Move(Player p, float x, float y) => p.data.input.direction = new Vector3(x, y, 0f);
         public void Hurt(Player p, float damage) => p.data.healthHandler.CallTakeDamage(Vector2.down * damage, p.transform.position, null, null, true);
@@ -186,7 +181,7 @@ namespace RedRisingCards.Host {
                 case "block": Block(P(1)); break;
                 case "jump": Jump(P(1)); break;
                 case "hurt": Hurt(P(1), N(2)); break;
-                case "wait": Advance(N(1)); break;
+                case "wait": World.Advance(N(1)); break;
                 case "battle": Battle(); break;
                 case "point": Point(); break;
                 case "show": foreach (string l in Show()) output.WriteLine(l); break;

@@ -68,13 +68,13 @@ public class PlayerManager : MonoBehaviour {
 }
 
 public class CharacterStatModifiers : MonoBehaviour {
-    public float health = 1f, movementSpeed = 1f, sizeMultiplier = 1f, jump = 1f, lifeSteal, regen;
+    public float health = 1f, movementSpeed = 1f, sizeMultiplier = 1f, jump = 1f;
     internal void ResetToTemplate() { health = movementSpeed = sizeMultiplier = jump = 1f; }
 }
 
 public class GeneralInput : MonoBehaviour {
     public Vector3 direction, aimDirection = Vector3.right, lastAimDirection = Vector3.right;
-    public bool shootWasPressed, shootIsPressed, shootWasReleased, jumpWasPressed, jumpIsPressed, shieldWasPressed;
+    public bool shootWasPressed, shootIsPressed, shootWasReleased, jumpWasPressed, shieldWasPressed;
     public bool stunnedInput;
     private void Update() { if (aimDirection.sqrMagnitude > 0.01f) lastAimDirection = aimDirection; }
 }

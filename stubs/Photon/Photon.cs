@@ -7,12 +7,7 @@ namespace Photon.Pun {
     public static class PhotonNetwork {
         public static bool OfflineMode { get; set; } = true;
         public static bool InRoom => false;
-        public static bool IsMasterClient => true;
         public static void Destroy(GameObject go) => Object.Destroy(go);
-    }
-
-    public class MonoBehaviourPun : MonoBehaviour {
-        public PhotonView photonView => GetComponent<PhotonView>();
     }
 
     public class PhotonView : MonoBehaviour {
@@ -20,18 +15,8 @@ namespace Photon.Pun {
         private static int nextId = 1000;
         public int ViewID { get; private set; }
         public bool IsMine => true;
-        public int OwnerActorNr => 1;
         private void Awake() { ViewID = nextId++; Views[ViewID] = this; }
         private void OnDestroy() { Views.Remove(ViewID); }
         public static PhotonView Find(int viewID) => Views.TryGetValue(viewID, out var v) && v != null ? v : null;
-        public void RPC(string methodName, RpcTarget target, params object[] parameters) {
-            var m = GetType().GetMethod(methodName);
-            foreach (var c in GetComponents<MonoBehaviour>()) {
-                var method = c.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (method != null) { method.Invoke(c, parameters); return; }
-            }
-        }
     }
-
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered }
 }

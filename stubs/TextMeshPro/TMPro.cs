@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace TMPro {
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate }
-    public enum TextAlignmentOptions { Center, Left, Right, Top, Midline }
 
     public class TMP_Text : Behaviour {
         public const float CharWidthEm = 0.5f, LineHeightEm = 1.2f;
@@ -15,7 +14,6 @@ namespace TMPro {
         public float fontSize = 36f, fontSizeMin = 18f, fontSizeMax = 72f;
         public bool enableAutoSizing, enableWordWrapping = true;
         public TextOverflowModes overflowMode;
-        public TextAlignmentOptions alignment;
         public Vector4 margin;
         public Color color = Color.white;
         public RectTransform rectTransform => transform as RectTransform;

@@ -23,7 +23,6 @@ namespace UnboundLib.Cards {
         protected abstract CardInfoStat[] GetStats();
         protected abstract CardThemeColor.CardThemeColorType GetTheme();
         public virtual string GetModName() => "Modded";
-        public virtual bool GetEnabled() => true;
 
         public static void BuildCard<T>() where T : CustomCard => BuildCard<T>(null);
 

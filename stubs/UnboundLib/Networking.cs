@@ -16,7 +16,7 @@ namespace UnboundLib {
 
 namespace UnboundLib.Networking {
     [AttributeUsage(AttributeTargets.Method)]
-    public class UnboundRPC : Attribute { public string EventID { get; set; } }
+    public class UnboundRPC : Attribute { }
 }
 
 namespace UnboundLib.GameModes {
@@ -25,8 +25,6 @@ namespace UnboundLib.GameModes {
     public static class GameModeHooks {
         public const string HookBattleStart = "BattleStart";
         public const string HookPointEnd = "PointEnd";
-        public const string HookPointStart = "PointStart";
-        public const string HookRoundEnd = "RoundEnd";
     }
 
     public static class GameModeManager {
@@ -37,8 +35,6 @@ namespace UnboundLib.GameModes {
             if (!Hooks.TryGetValue(key, out var list)) Hooks[key] = list = new List<Func<IGameModeHandler, IEnumerator>>();
             list.Add(action);
         }
-
-        public static int HookCount(string key) => Hooks.TryGetValue(key, out var list) ? list.Count : 0;
 
         /// <summary>Runs every hook of that name, each to its end (nested enumerators included).</summary>
         public static void TriggerHook(string key) {

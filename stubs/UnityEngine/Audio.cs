@@ -11,7 +11,7 @@ namespace UnityEngine {
 
     public class AudioSource : Behaviour {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend;
+        public float volume = 1f, pitch = 1f;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;

@@ -37,7 +37,6 @@ namespace UnityEngine {
         public static void DontDestroyOnLoad(Object o) { ((o as Component)?.gameObject ?? o).kept = true; }
         public static T[] FindObjectsOfType<T>() where T : Object =>
             World.Behaviours.OfType<T>().Where(b => (b as Component).gameObject.activeInHierarchy).ToArray();
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
     }
 
     public class GameObject : Object {
@@ -187,7 +186,6 @@ namespace UnityEngine {
             set => localPosition = parentT == null ? value : parentT.InverseTransformPoint(value);
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
@@ -198,12 +196,10 @@ namespace UnityEngine {
             Vector3 s = lossyScale;
             return new Vector3(Div(local.x, s.x), Div(local.y, s.y), Div(local.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) {
             Quaternion q = Quaternion.Euler(x, y, z);
             if (relativeTo == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
         }
-        public void SetAsLastSibling() { if (parentT != null) { parentT.children.Remove(this); parentT.children.Add(this); } }
     }
 
     public class Behaviour : Component {
@@ -249,7 +245,6 @@ namespace UnityEngine {
         public void StopCoroutine(Coroutine c) { if (c != null) { c.done = true; routines.Remove(c); } }
         public void StopAllCoroutines() { foreach (var c in routines) c.done = true; routines.Clear(); }
         public void Invoke(string method, float delay) => World.InvokeLater(this, method, delay);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public static class Debug {
@@ -267,6 +262,9 @@ namespace UnityEngine {
         private static readonly List<(float at, Action act)> Timers = new List<(float, Action)>();
         private static readonly Dictionary<(Type, string), MethodInfo> Callbacks = new Dictionary<(Type, string), MethodInfo>();
         private static float fixedAccumulator;
+
+        /// <summary>Raised after each frame; the host clears its one-frame inputs here.</summary>
+        public static event Action FrameEnded;
 
         /// <summary>Runs whole frames until the given time has passed (at least one frame).</summary>
         public static void Advance(float seconds) {
@@ -289,6 +287,7 @@ namespace UnityEngine {
             foreach (var t in Timers.Where(t => t.at <= Time.time).ToList()) { Timers.Remove(t); t.act(); }
             foreach (var mb in Live()) if (mb.started) Call(mb, "LateUpdate");
             FlushDestroyed();
+            FrameEnded?.Invoke();
         }
 
         private static List<MonoBehaviour> Live() => Behaviours.Where(mb => !mb.destroyed && mb.isActiveAndEnabled).ToList();

@@ -28,7 +28,7 @@ namespace UnityEngine {
 
     public class Rigidbody2D : Component {
         public Vector2 velocity;
-        public float angularVelocity, mass = 1f, gravityScale = 1f, drag;
+        public float mass = 1f;
         public bool isKinematic, simulated = true;
         public Vector2 position { get => transform.position; set => transform.position = value; }
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) => velocity += mode == ForceMode2D.Impulse ? force / mass : force * Time.fixedDeltaTime / mass;
@@ -104,9 +104,7 @@ namespace UnityEngine {
 
     public static class Physics2D {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
-        public static Vector2 gravity = new Vector2(0f, -9.81f);
 
         private static IEnumerable<Collider2D> Candidates(int mask) =>
             World.Objects.Where(g => !g.destroyed && g.activeInHierarchy && (mask & (1 << g.layer)) != 0)
@@ -137,8 +135,6 @@ namespace UnityEngine {
             CastAll(origin, direction, distance, 0f, layerMask).FirstOrDefault();
         public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Fill(CastAll(origin, direction, distance, 0f, layerMask), results);
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers) =>
-            CastAll(start, end - start, (end - start).magnitude, 0f, layerMask).FirstOrDefault();
         public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers) =>
             Fill(CastAll(start, end - start, (end - start).magnitude, 0f, layerMask), results);
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
@@ -147,7 +143,6 @@ namespace UnityEngine {
             Fill(CastAll(origin, direction, distance, radius, layerMask), results);
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) =>
             Candidates(layerMask).Where(c => (c.ClosestPoint(point) - point).sqrMagnitude <= radius * radius).ToArray();
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers) => OverlapCircleAll(point, radius, layerMask).FirstOrDefault();
         public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers) =>
             Fill(OverlapCircleAll(point, radius, layerMask).ToList(), results);
         public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => Candidates(layerMask).FirstOrDefault(c => c.OverlapPoint(point));

@@ -13,8 +13,6 @@ namespace UnityEngine {
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public enum SpriteMeshType { FullRect, Tight }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
 
     public class Texture : Object {
         public int width { get; protected set; }
@@ -31,10 +29,7 @@ namespace UnityEngine {
             this.width = width; this.height = height; pixels = new Color[width * height];
         }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
@@ -68,17 +63,14 @@ namespace UnityEngine {
         public Material material, sharedMaterial;
         public int sortingOrder, sortingLayerID;
         public string sortingLayerName = "Default";
-        public bool isVisible => on && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
 
     public class SpriteRenderer : Renderer {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
-        public SpriteDrawMode drawMode;
+        public bool flipY;
         public Vector2 size = Vector2.one;
-        public SpriteMaskInteraction maskInteraction;
     }
 
     public enum SpriteSortPoint { Center, Pivot }
@@ -99,11 +91,6 @@ namespace UnityEngine {
         public int[] triangles = new int[0];
         public Color[] colors = new Color[0];
         public Vector2[] uv = new Vector2[0];
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; colors = new Color[0]; uv = new Vector2[0]; }
-        public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
-        public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
-        public void SetColors(List<Color> c) => colors = c.ToArray();
-        public void SetUVs(int channel, List<Vector2> u) => uv = u.ToArray();
         public void RecalculateBounds() { }
         public void MarkDynamic() { }
     }
@@ -127,12 +114,7 @@ namespace UnityEngine {
 
     public class Camera : Behaviour {
         public float orthographicSize = 20f;
-        public bool orthographic = true;
-        public Vector3 WorldToScreenPoint(Vector3 p) => p;
-        public Vector3 ScreenToWorldPoint(Vector3 p) => p;
     }
-
-    public class Light : Behaviour { public Color color = Color.white; public float intensity = 1f, range = 10f; }
 
     public struct GradientColorKey {
         public Color color; public float time;
@@ -151,7 +133,6 @@ namespace UnityEngine {
         private readonly float t0, v0, t1, v1;
         private AnimationCurve(float t0, float v0, float t1, float v1) { this.t0 = t0; this.v0 = v0; this.t1 = t1; this.v1 = v1; }
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(timeStart, valueStart, timeEnd, valueEnd);
-        public float Evaluate(float t) => Mathf.Lerp(v0, v1, Mathf.InverseLerp(t0, t1, t));
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
@@ -183,7 +164,6 @@ namespace UnityEngine {
         public void Stop() => isPlaying = false;
         public void Stop(bool withChildren, ParticleSystemStopBehavior behavior) => isPlaying = false;
         public void Clear() => emitted = 0;
-        public void Emit(int count) => emitted += count;
         internal override void OnAdded() { if (gameObject.GetComponent<ParticleSystemRenderer>() == null) gameObject.AddComponent<ParticleSystemRenderer>(); isPlaying = true; }
 
         public MainModule main => new MainModule(settings);

@@ -3,14 +3,11 @@
 namespace UnityEngine {
     public class RectTransform : Transform {
         public Vector2 sizeDelta = new Vector2(100f, 100f);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f), anchoredPosition;
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour {
-        public RenderMode renderMode;
         public int sortingOrder;
         public string sortingLayerName = "Default";
     }
@@ -32,7 +29,7 @@ namespace UnityEngine.UI {
     }
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup {
         public float spacing;
-        public bool childControlWidth, childControlHeight, childForceExpandWidth = true, childForceExpandHeight = true;
+        public bool childControlWidth, childControlHeight;
     }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }

@@ -16,7 +16,7 @@ namespace RedRisingCards.Tests
             match.AddGround(0f, -2f, 30f, 1f);
             Player me = match.AddPlayer(-4f, 0f);
             Player foe = match.AddPlayer(4f, 0f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             return (match, me, foe);
         }
 
@@ -31,7 +31,7 @@ namespace RedRisingCards.Tests
             Assert.Equal("Carved", me.data.currentCards.Single().cardName);
             match.Aim(me, 1f, 0f);
             match.Fire(me);
-            match.Advance(0.4f);
+            World.Advance(0.4f);
             Assert.Equal(100f - 74.25f, foe.data.health, 2);
 
             match.Pick(foe, "Ghost Cloak");

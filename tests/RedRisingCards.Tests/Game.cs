@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using RedRisingCards.Host;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,7 +43,7 @@ namespace RedRisingCards.Tests
             Player me = match.AddPlayer(-4f, 0f);
             Player foe = match.AddPlayer(foeX, 0f);
             foreach (string card in cards) match.Pick(me, card);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             foe.data.maxHealth = foe.data.health = 1000f;
             match.Aim(me, 1f, 0f);
             return (match, me, foe);
@@ -53,6 +54,15 @@ namespace RedRisingCards.Tests
         {
             p.transform.position = new UnityEngine.Vector3(x, -0.8f, 0f);
             p.data.playerVel.AddForce(-p.data.playerVel.Velocity * PlayerVelocity.Mass, UnityEngine.ForceMode2D.Impulse);
+        }
+
+        /// <summary>Jumps, then blocks in the air while holding down (the Iron Rain dive).</summary>
+        internal static void Slam(Match match, Player me)
+        {
+            match.Jump(me);
+            World.Advance(0.4f);
+            match.Move(me, 0f, -1f);
+            match.Block(me);
         }
 
         internal static float Lost(Player p) => p.data.maxHealth - p.data.health;

@@ -17,10 +17,10 @@ namespace RedRisingCards.Tests
             match.Hurt(me, 100f);
             Assert.Equal(53f, me.data.health, 2);
             match.Hurt(me, 100f);
-            match.Advance(1.4f);
+            World.Advance(1.4f);
             match.Hurt(me, 100f);
             Assert.Equal(53f, me.data.health, 2);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             match.Hurt(me, 100f);
             Assert.True(me.data.dead);
 
@@ -38,10 +38,10 @@ namespace RedRisingCards.Tests
             Assert.Equal(156f, me.data.maxHealth, 2);
             match.Hurt(me, 200f);
             Assert.False(me.data.dead);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.InRange(Game.Lost(foe), 30f, 50f);
             Assert.True(foe.transform.position.y > -0.8f || foe.data.playerVel.Velocity.sqrMagnitude > 1f);
-            match.Advance(6f);
+            World.Advance(6f);
             match.Hurt(me, 200f);
             Assert.False(me.data.dead);
         }
@@ -51,9 +51,9 @@ namespace RedRisingCards.Tests
         {
             var (match, me, _) = Game.Duel(8f, "Obsidian Frame");
             match.Hurt(me, 100f);
-            match.Advance(1f);
+            World.Advance(1f);
             Assert.Equal(70f, me.data.health, 0);
-            match.Advance(10f);
+            World.Advance(10f);
             Assert.Equal(160f, me.data.health, 2);
         }
 
@@ -64,7 +64,7 @@ namespace RedRisingCards.Tests
             match.Block(me);
             Assert.Equal(0.3f / 1.4f, me.data.weaponHandler.gun.attackSpeed, 3);
             Assert.Equal(1.3f, me.data.stats.movementSpeed, 3);
-            match.Advance(3.1f);
+            World.Advance(3.1f);
             Assert.Equal(0.3f, me.data.weaponHandler.gun.attackSpeed, 3);
             Assert.Equal(1f, me.data.stats.movementSpeed, 3);
             me.data.block.counter = 100f;
@@ -77,12 +77,12 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(-1f, "PulseArmor Overload");
             match.Hurt(me, 40f);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.InRange(Game.Lost(foe), 21f, 35f);
             Game.Place(foe, 3f);
             float before = Game.Lost(foe);
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(82.5f, Game.Lost(foe) - before, 2);
         }
 
@@ -93,10 +93,10 @@ namespace RedRisingCards.Tests
             var ammo = me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             ammo.currentAmmo = 1;
             match.Hurt(me, 55f);
-            match.Advance(0.05f);
+            World.Advance(0.05f);
             Assert.Equal(0.1875f, me.data.weaponHandler.gun.attackSpeed, 4);
             Assert.Equal(ammo.maxAmmo, ammo.currentAmmo);
-            match.Advance(3.1f);
+            World.Advance(3.1f);
             Assert.Equal(0.3f, me.data.weaponHandler.gun.attackSpeed, 4);
         }
 
@@ -105,16 +105,13 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(3f, "Peerless Scarred", "Gravity Boots", "Iron Rain", "Planetfall");
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.False(me.GetComponent<PeerlessScarredEffect>().Armed);
-            match.Jump(me);
-            match.Advance(0.4f);
-            match.Move(me, 0f, -1f);
-            match.Block(me);
-            match.Advance(0.3f);
+            Game.Slam(match, me);
+            World.Advance(0.3f);
             Assert.NotEmpty(Object.FindObjectsOfType<MoltenPool>());
             match.Battle();
-            match.Frame();
+            World.Frame();
             Assert.True(me.GetComponent<PeerlessScarredEffect>().Armed);
             Assert.Empty(Object.FindObjectsOfType<MoltenPool>());
         }
@@ -124,7 +121,7 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(3f, "Lightbringer");
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.False(me.GetComponent<LightbringerEffect>().Ready);
             match.Point();
             Assert.True(me.GetComponent<LightbringerEffect>().Ready);

@@ -18,12 +18,12 @@ namespace RedRisingCards.Tests
             Assert.Equal(4.25f, me.data.block.Cooldown(), 3);
             Assert.Equal(0.4f, me.data.weaponHandler.gun.gravity, 3);
             match.Jump(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             match.Block(me);
             float top = Y(me);
-            match.Advance(2.8f);
+            World.Advance(2.8f);
             Assert.True(Y(me) >= top, "no fall while flying");
-            match.Advance(1f);
+            World.Advance(1f);
             Assert.True(me.data.playerVel.Velocity.y < 0f, "falls once the flight ends");
         }
 
@@ -32,12 +32,12 @@ namespace RedRisingCards.Tests
         {
             var (match, me, _) = Game.Duel(8f, "Gravity Boots");
             match.Block(me);
-            match.Advance(3.5f);
+            World.Advance(3.5f);
             var boots = me.GetComponent<GravityBootsEffect>();
             match.Block(me);
             Assert.False(boots.Flying);
             Assert.True(me.data.block.counter > 3.5f);
-            match.Advance(1f);
+            World.Advance(1f);
             match.Block(me);
             Assert.True(boots.Flying);
         }
@@ -48,9 +48,9 @@ namespace RedRisingCards.Tests
             var (match, me, _) = Game.Duel(8f, "Ghost Cloak");
             match.Block(me);
             Assert.Equal(1.2f, me.data.stats.movementSpeed, 3);
-            match.Advance(2.1f);
+            World.Advance(2.1f);
             Assert.Equal(1.2f, me.data.stats.movementSpeed, 3);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             Assert.Equal(1f, me.data.stats.movementSpeed, 3);
         }
 
@@ -61,7 +61,7 @@ namespace RedRisingCards.Tests
             GameObject wall = match.AddGround(0f, 1f, 1f, 6f);
             match.Block(me);
             match.Hurt(me, 30f);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             Assert.Equal(100f, me.data.health);
             Assert.InRange(X(me), 3.5f, 6f);
             Assert.True(foe.data.isSilenced);
@@ -77,13 +77,10 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(-1f, "Gravity Boots", "Iron Rain");
             var ammo = me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             ammo.currentAmmo = 0;
-            match.Jump(me);
-            match.Advance(0.4f);
-            match.Move(me, 0f, -1f);
-            match.Block(me);
-            match.Advance(0.05f);
+            Game.Slam(match, me);
+            World.Advance(0.05f);
             Assert.Equal(-60f, me.data.playerVel.Velocity.y, 0);
-            match.Advance(0.4f);
+            World.Advance(0.4f);
             Assert.Equal(50f, Game.Lost(foe), 2);
             Assert.True(foe.data.playerVel.Velocity.y > 5f || Y(foe) > 0f);
             Assert.Equal(ammo.maxAmmo, ammo.currentAmmo);
@@ -96,7 +93,7 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(3f, "Helldiver", "Clawdrill");
             Assert.Equal(4.25f, me.data.block.Cooldown(), 3);
             match.Block(me);
-            match.Advance(0.25f);
+            World.Advance(0.25f);
             Assert.Equal(55f, Game.Lost(foe), 2);
             Assert.InRange(X(me), 6.5f, 9.5f);
         }
@@ -105,13 +102,10 @@ namespace RedRisingCards.Tests
         public void PlanetfallHitsHarderAndLeavesAMoltenPool()
         {
             var (match, me, foe) = Game.Duel(1f, "Gravity Boots", "Iron Rain", "Planetfall");
-            match.Jump(me);
-            match.Advance(0.4f);
-            match.Move(me, 0f, -1f);
-            match.Block(me);
-            match.Advance(0.05f);
+            Game.Slam(match, me);
+            World.Advance(0.05f);
             Assert.Equal(-81f, me.data.playerVel.Velocity.y, 0);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(80f, Game.Lost(foe), 2);
             Assert.NotEmpty(Object.FindObjectsOfType<MoltenPool>());
             Assert.Null(Physics2D.OverlapPoint(new Vector2(-4f, -2.9f), 1));
@@ -125,11 +119,11 @@ namespace RedRisingCards.Tests
             var boots = me.GetComponent<GravityBootsEffect>();
             match.Block(me);
             match.Move(me, 1f, 0f);
-            match.Advance(0.8f);
+            World.Advance(0.8f);
             Assert.Equal(40f, Game.Lost(foe), 2);
-            match.Advance(3f);
+            World.Advance(3f);
             Assert.True(boots.Flying);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.False(boots.Flying);
         }
 
@@ -138,12 +132,12 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(2f, "Ghost Cloak", "Helldiver", "Phantom Drill");
             match.Block(me);
-            match.Advance(0.8f);
+            World.Advance(0.8f);
             Assert.Equal(45f, Game.Lost(foe), 2);
             Assert.True(foe.data.isSilenced);
-            match.Advance(2.3f);
+            World.Advance(2.3f);
             Assert.Equal(1.2f, me.data.stats.movementSpeed, 3);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             Assert.Equal(1f, me.data.stats.movementSpeed, 3);
         }
 
@@ -152,16 +146,16 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(4f, "Gravboot Dive");
             match.Jump(me);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             match.Jump(me);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Vector2 from = me.transform.position;
             Vector2 toFoe = (Vector2)foe.transform.position - from;
             match.Aim(me, toFoe.x, toFoe.y);
             match.Jump(me);
-            match.Advance(0.15f);
+            World.Advance(0.15f);
             Assert.InRange(((Vector2)me.transform.position - from).magnitude, 6f, 9f);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(35f, Game.Lost(foe), 2);
         }
     }

@@ -16,15 +16,15 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(-1f, "Razor");
             match.Fire(me);
             Assert.Equal(0, Bullets());
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.Equal(60f, Game.Lost(foe), 2);
 
             Game.Place(foe, 4f);
             GameObject wall = match.AddGround(0f, 0.5f, 0.5f, 4f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             float before = Game.Lost(foe);
             match.Fire(me, 0.6f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             Assert.Equal(192.5f, Game.Lost(foe) - before, 1);
             Assert.NotNull(wall.transform.Find("lel-carve"));
         }
@@ -35,9 +35,9 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(4f, "Razor");
             match.Aim(foe, -1f, 0f);
             match.Fire(foe);
-            match.Advance(0.05f);
+            World.Advance(0.05f);
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(100f, me.data.health);
             Assert.Equal(0, Bullets());
         }
@@ -47,7 +47,7 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(0.5f, "Razor", "Reaper Scythe");
             match.Fire(me);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             Assert.Equal(108f, Game.Lost(foe), 2);
             Assert.True(foe.transform.position.x < 0.5f);
         }
@@ -57,7 +57,7 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(0.5f, "Reaper Scythe");
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(55f, Game.Lost(foe), 2);
         }
 
@@ -67,10 +67,10 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(-1f, "Razor", "Reaper Scythe", "Twin Razors");
             float from = me.transform.position.x;
             match.Fire(me);
-            match.Advance(0.05f);
+            World.Advance(0.05f);
             // The cut (51) and the lunge's contact (30).
             Assert.Equal(51f + 30f, Game.Lost(foe), 2);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.InRange(me.transform.position.x - from, 2.5f, 4.5f);
         }
 
@@ -79,7 +79,7 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(-6f, "Razor", "Willow Way");
             match.Block(me);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             Assert.Equal(75f, Game.Lost(foe), 2);
         }
 
@@ -90,7 +90,7 @@ namespace RedRisingCards.Tests
             foe.data.health = 400f;
             me.data.block.counter = 0f;
             match.Fire(me);
-            match.Advance(0.05f);
+            World.Advance(0.05f);
             Assert.Equal(120f, 400f - foe.data.health, 2);
             Assert.InRange(me.data.block.counter, 1.5f, 1.7f);
         }
@@ -100,17 +100,17 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(2f, "Razor", "Razor Lash");
             match.Fire(me);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.Equal(60f, Game.Lost(foe), 2);
             Assert.True(foe.transform.position.x < 1.5f);
             Game.Place(foe, 2f);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             match.Fire(me);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.Equal(60f, Game.Lost(foe), 2);
-            match.Advance(1.6f);
+            World.Advance(1.6f);
             match.Fire(me);
-            match.Advance(0.1f);
+            World.Advance(0.1f);
             Assert.Equal(120f, Game.Lost(foe), 2);
         }
     }

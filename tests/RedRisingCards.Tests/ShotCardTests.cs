@@ -13,7 +13,7 @@ namespace RedRisingCards.Tests
         {
             float before = foe.data.health;
             match.Fire(me, hold);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             return before - foe.data.health;
         }
 
@@ -24,7 +24,7 @@ namespace RedRisingCards.Tests
             Assert.True(me.data.weaponHandler.gun.useCharge);
             Assert.Equal(151.25f, Shot(match, me, foe, 1.1f), 2);
             Game.Place(foe, 3f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             // A tap holds fire for one frame, which charges the punch by one frame's worth.
             Assert.InRange(Shot(match, me, foe), 27.5f, 30f);
         }
@@ -35,7 +35,7 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(3f, "Storm Knight");
             match.Block(foe);
             Assert.Equal(0f, Shot(match, me, foe), 2);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             Assert.Equal(0f, Game.Lost(foe));
         }
 
@@ -62,7 +62,7 @@ namespace RedRisingCards.Tests
             Assert.Equal(137.5f, Shot(match, me, foe), 2);
             Assert.Equal(55f, Shot(match, me, foe), 2);
             Game.Place(foe, 3f);
-            match.Advance(2.5f);
+            World.Advance(2.5f);
             Assert.Equal(137.5f, Shot(match, me, foe), 2);
         }
 
@@ -71,9 +71,9 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(3f, "Storm Knight");
             match.Fire(me);
-            match.Advance(0.15f);
+            World.Advance(0.15f);
             Assert.Equal(55f, Game.Lost(foe), 2);
-            match.Advance(0.4f);
+            World.Advance(0.4f);
             Assert.Equal(90f, Game.Lost(foe), 2);
         }
 
@@ -86,7 +86,7 @@ namespace RedRisingCards.Tests
             match.Hurt(me, 50f);
             Assert.Equal(85.56f, Shot(match, me, foe), 1);
             Game.Place(foe, 3f);
-            match.Advance(0.2f);
+            World.Advance(0.2f);
             match.Hurt(me, 45f);
             Assert.Equal(110f, Shot(match, me, foe), 2);
         }
@@ -98,7 +98,7 @@ namespace RedRisingCards.Tests
             match.AddGround(3f, 1f, 0.5f, 6f);
             Assert.Equal(0.7f, me.GetComponent<PulseFistEffect>().ChargeDuration(), 3);
             match.Fire(me, 0.75f);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(45f, Game.Lost(foe), 2);
         }
 
@@ -117,7 +117,7 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(3f, "Parasite", "Parasite Brood");
             match.Hurt(me, 50f);
             Assert.Equal(52.25f, Shot(match, me, foe), 2);
-            match.Advance(3.2f);
+            World.Advance(3.2f);
             Assert.Equal(52.25f + 36f, Game.Lost(foe), 2);
             Assert.Equal(86f, me.data.health, 2);
         }
@@ -128,7 +128,7 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(6f, "Storm Knight", "Tempest");
             Assert.Equal(1.2f, me.data.weaponHandler.gun.projectileSpeed, 3);
             match.Block(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(55f, Game.Lost(foe), 2);
         }
 
@@ -136,9 +136,9 @@ namespace RedRisingCards.Tests
         public void ThunderheadStrikesTheNearestEnemyEveryInterval()
         {
             var (match, me, foe) = Game.Duel(6f, "Storm Knight", "Tempest", "Thunderhead");
-            match.Advance(1f);
+            World.Advance(1f);
             Assert.Equal(35f, Game.Lost(foe), 2);
-            match.Advance(1.4f);
+            World.Advance(1.4f);
             Assert.Equal(70f, Game.Lost(foe), 2);
         }
 
@@ -148,9 +148,9 @@ namespace RedRisingCards.Tests
             var (match, me, foe) = Game.Duel(3f, "Storm Knight", "Rage Knight", "Wrathbolt");
             match.Hurt(me, 91f);
             match.Fire(me);
-            match.Advance(0.15f);
+            World.Advance(0.15f);
             Assert.Equal(110f, Game.Lost(foe), 2);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(110f + 78.75f, Game.Lost(foe), 2);
             Assert.Equal(9f + 78.75f * 0.25f, me.data.health, 2);
         }
@@ -162,7 +162,7 @@ namespace RedRisingCards.Tests
             Assert.Equal(130.625f, Shot(match, me, foe), 2);
             Assert.True(foe.data.isSilenced);
             Game.Place(foe, 3f);
-            match.Advance(1.6f);
+            World.Advance(1.6f);
             Assert.Equal(130.625f, Shot(match, me, foe), 2);
         }
 
@@ -173,7 +173,7 @@ namespace RedRisingCards.Tests
             match.Block(me);
             match.Fire(me, 0.7f);
             float from = me.transform.position.x;
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.InRange(me.transform.position.x - from, 6.5f, 9.5f);
             Assert.Equal(151.25f + 40f, Game.Lost(foe), 2);
         }
@@ -183,13 +183,13 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(3f, "Mercury Rain");
             match.Fire(me);
-            match.Advance(1f);
+            World.Advance(1f);
             float first = Game.Lost(foe);
             Assert.InRange(first, 55f + 24f, 55f + 40f);
             Game.Place(foe, 3f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             Assert.Equal(55f, Shot(match, me, foe), 2);
-            match.Advance(0.7f);
+            World.Advance(0.7f);
             Assert.Equal(first + 55f, Game.Lost(foe), 2);
         }
 
@@ -201,7 +201,7 @@ namespace RedRisingCards.Tests
             Assert.Equal(0.8f, foe.data.stats.movementSpeed, 3);
             match.Aim(foe, -1f, 0f);
             match.Fire(foe);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.Equal(38.5f, 100f - me.data.health, 2);
         }
 
@@ -210,10 +210,10 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(3f, "Lightbringer");
             match.Fire(me);
-            match.Advance(0.3f);
+            World.Advance(0.3f);
             Assert.InRange(Game.Lost(foe), 110f + 18f, 110f + 30f);
             Game.Place(foe, 3f);
-            match.Advance(0.5f);
+            World.Advance(0.5f);
             Assert.Equal(55f, Shot(match, me, foe), 2);
         }
     }
