@@ -49,7 +49,6 @@ public class Gun : MonoBehaviour {
 
     internal void ResetToTemplate() { damage = bulletDamageMultiplier = attackSpeed = projectileSpeed = gravity = knockback = 1f; size = 0f; projectileColor = Color.black; }
 
-    private void Awake() { holdable = GetComponentInParent<Holdable>(); }
     private void Update() { sinceAttack += TimeHandler.deltaTime; }
 
     public bool IsReady(float readuIn = 0f) => sinceAttack + readuIn >= attackSpeed * attackSpeedMultiplier && !isReloading;
