@@ -30,6 +30,16 @@ namespace RedRisingCards.Tests
         }
 
         [Fact]
+        public void RazorCutDoesNotReachThroughAWall()
+        {
+            var (match, me, foe) = Game.Duel(-1f, "Razor");
+            match.AddGround(-2.5f, 0.5f, 0.6f, 4f);
+            match.Fire(me);
+            World.Advance(0.1f);
+            Assert.Equal(0f, Game.Lost(foe));
+        }
+
+        [Fact]
         public void RazorSwingStopsABulletComingIn()
         {
             var (match, me, foe) = Game.Duel(4f, "Razor");
