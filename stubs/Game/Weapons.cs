@@ -28,7 +28,7 @@ public class WeaponHandler : MonoBehaviour {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Attack() {
-        gun.Attack(gun.currentCharge, false, 1f, 1f, true);
+        gun.Attack(0f, false, 1f, 1f, true);
     }
 }
 
@@ -38,7 +38,7 @@ public class Gun : MonoBehaviour {
     public Transform shootPosition;
     public float damage = 1f, bulletDamageMultiplier = 1f, attackSpeed = 0.3f, attackSpeedMultiplier = 1f;
     public float projectileSpeed = 1f, gravity = 1f, drag, knockback = 1f, size, speedMOnBounce = 1f;
-    public float timeBetweenBullets, currentCharge, sinceAttack = 100f;
+    public float timeBetweenBullets, sinceAttack = 100f;
     public int reflects, bursts, numberOfProjectiles = 1;
     public bool ignoreWalls, useCharge, isReloading;
     public Color projectileColor = Color.black;
