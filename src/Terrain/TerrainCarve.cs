@@ -28,7 +28,7 @@ namespace RedRisingCards.Terrain
             // Hierarchy order keeps the carve order the same everywhere.
             foreach (BoxCollider2D box in map.GetComponentsInChildren<BoxCollider2D>())
             {
-                if (box.name == CarveChild || box.isTrigger) continue;
+                if (box == null || box.name == CarveChild || box.isTrigger) continue;
                 Bounds bb = box.bounds;
                 if (bb.max.x < min.x || bb.min.x > max.x || bb.max.y < min.y || bb.min.y > max.y) continue;
                 if (f == CarveFilter.ThinOnly && Thickness(box) > maxThickness) continue;

@@ -45,6 +45,24 @@ namespace RedRisingCards.Tests
         }
 
         [Fact]
+        public void CarvingAPieceTwiceKeepsEveryColliderOnItsOneCarveChild()
+        {
+            var match = Game.Arena();
+            GameObject piece = match.AddGround(0f, 0f, 6f, 2f);
+            Assert.True(CarveUtil.Circle(new Vector2(-1.5f, 1f), 0.6f, CarveFilter.All, 1.3f) > 0);
+            Assert.True(CarveUtil.Circle(new Vector2(1.5f, 0f), 0.6f, CarveFilter.All, 1.3f) > 0);
+            Transform carve = piece.transform.Find("lel-carve");
+            foreach (Collider2D c in Physics2D.OverlapCircleAll(Vector2.zero, 50f))
+            {
+                System.Console.Error.WriteLine($"DBG {c.name} {c.transform.parent?.name} {c.bounds.center} {c.bounds.size}");
+                Assert.Same(carve, c.transform);
+                Assert.True(c.bounds.min.x >= -3.01f && c.bounds.max.x <= 3.01f && c.bounds.min.y >= -1.01f && c.bounds.max.y <= 1.01f);
+            }
+            Assert.Null(Physics2D.OverlapPoint(new Vector2(-1.5f, 0.8f)));
+            Assert.Null(Physics2D.OverlapPoint(new Vector2(1.5f, 0f)));
+        }
+
+        [Fact]
         public void ThinOnlyLeavesAThickPieceAlone()
         {
             var match = Game.Arena();
