@@ -192,7 +192,7 @@ namespace RedRisingCards.Effects
                 if (ignoredRig != null && h.rigidbody == ignoredRig) continue;
                 Player p = h.transform.root.GetComponent<Player>();
                 // Teammates are skipped; only a player from another team can block the cut.
-                if (p == null || p.playerID == t.teamID) continue;
+                if (p == null || p.teamID == t.teamID) continue;
                 // A tie goes to the player, so an enemy level with the platform is hit rather than
                 // cut through.
                 if (h.distance <= hit.distance) return false;                         // player is first

@@ -30,6 +30,25 @@ namespace RedRisingCards.Tests
         }
 
         [Fact]
+        public void JavelinPastAnEnemyOfAnotherTeamLeavesThePlatformBehindWhole()
+        {
+            Match match = Game.Arena();
+            match.AddGround(0f, -4f, 80f, 5f);
+            Player me = match.AddPlayer(-4f, 0f, 1);
+            Player foe = match.AddPlayer(0f, 0f, 0);
+            match.Pick(me, "Razor");
+            World.Advance(0.5f);
+            foe.data.maxHealth = foe.data.health = 1000f;
+            GameObject wall = match.AddGround(1.5f, 0.5f, 0.5f, 4f);
+            // The throw grazes the enemy's head: only the cut check's cast of the javelin's size meets it.
+            match.Aim(me, 1f, 0.15f);
+            match.Fire(me, 0.6f);
+            World.Advance(0.5f);
+            Assert.True(Game.Lost(foe) > 0f);
+            Assert.Null(wall.transform.Find("lel-carve"));
+        }
+
+        [Fact]
         public void RazorCutDoesNotReachThroughAWall()
         {
             var (match, me, foe) = Game.Duel(-1f, "Razor");
