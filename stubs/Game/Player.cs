@@ -178,14 +178,14 @@ public class PlayerCollision : MonoBehaviour {
     public void IgnoreWallForFrames(int frames) { ignoreWallFrames = frames; }
 
     // Stops the player at map pieces: a swept cast from the last position, then pushes out of
-    // any overlap; standing on a piece grounds the player.
+    // any overlap; standing on a piece grounds the player, touching its side grabs the wall.
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void FixedUpdate() {
         data = data ?? GetComponent<CharacterData>();
         col = col ?? GetComponent<CircleCollider2D>();
         Vector2 pos = transform.position;
-        bool grounded = false;
-        if (ignoreWallFrames > 0) { ignoreWallFrames--; lastPos = pos; data.isGrounded = false; return; }
+        bool grounded = false, wallGrab = false;
+        if (ignoreWallFrames > 0) { ignoreWallFrames--; lastPos = pos; data.isGrounded = data.isWallGrab = false; return; }
         float r = col.WorldRadius;
         Vector2 step = pos - lastPos;
         if (step.magnitude > r * 0.5f) {
@@ -206,7 +206,7 @@ public class PlayerCollision : MonoBehaviour {
                 float into = Vector2.Dot(v, n);
                 if (into < 0f) data.playerVel.velocity = v - n * into;
                 if (n.y > 0.6f) grounded = true;
-                if (Mathf.Abs(n.x) > 0.7f) { data.isWallGrab = true; data.sinceWallGrab = 0f; }
+                if (Mathf.Abs(n.x) > 0.7f) wallGrab = true;
                 moved = true;
             }
             if (!moved) break;
@@ -215,6 +215,8 @@ public class PlayerCollision : MonoBehaviour {
         if (grounded && !data.isGrounded) data.currentJumps = data.jumps;
         data.isGrounded = grounded;
         if (grounded) data.sinceGrounded = 0f;
+        data.isWallGrab = wallGrab;
+        if (wallGrab) data.sinceWallGrab = 0f;
         lastPos = pos;
     }
 
