@@ -78,7 +78,7 @@ namespace RedRisingCards.Tests
             var ammo = me.data.weaponHandler.gun.GetComponentInChildren<GunAmmo>();
             ammo.currentAmmo = 0;
             Game.Slam(match, me);
-            World.Advance(0.05f);
+            World.Advance(0.035f);
             Assert.Equal(-60f, me.data.playerVel.Velocity.y, 0);
             World.Advance(0.4f);
             Assert.Equal(50f, Game.Lost(foe), 2);
@@ -103,7 +103,7 @@ namespace RedRisingCards.Tests
         {
             var (match, me, foe) = Game.Duel(1f, "Gravity Boots", "Iron Rain", "Planetfall");
             Game.Slam(match, me);
-            World.Advance(0.05f);
+            World.Advance(0.035f);
             Assert.Equal(-81f, me.data.playerVel.Velocity.y, 0);
             World.Advance(0.3f);
             Assert.Equal(80f, Game.Lost(foe), 2);
