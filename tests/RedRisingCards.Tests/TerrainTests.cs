@@ -54,7 +54,6 @@ namespace RedRisingCards.Tests
             Transform carve = piece.transform.Find("lel-carve");
             foreach (Collider2D c in Physics2D.OverlapCircleAll(Vector2.zero, 50f))
             {
-                System.Console.Error.WriteLine($"DBG {c.name} {c.transform.parent?.name} {c.bounds.center} {c.bounds.size}");
                 Assert.Same(carve, c.transform);
                 Assert.True(c.bounds.min.x >= -3.01f && c.bounds.max.x <= 3.01f && c.bounds.min.y >= -1.01f && c.bounds.max.y <= 1.01f);
             }
