@@ -342,7 +342,7 @@ namespace RedRisingCards.Maps
             // When an enabled collider is present, its half height is used, with EdgeSlack as the
             // lowest value.
             if (d.mainCol != null && d.mainCol.enabled) return Mathf.Max(EdgeSlack, d.mainCol.bounds.extents.y);
-            return 0.636f * Mathf.Abs(d.transform.lossyScale.y) / RefillAfter;
+            return 0.636f * Mathf.Abs(d.transform.lossyScale.y);
         }
 
         /// <summary>True when the character is on this pad: inside the footprint and on top of it, not under its side or in mid-air.</summary>
