@@ -147,7 +147,7 @@ namespace RedRisingCards.Effects
             if (Players.Networked)
             {
                 NetworkingManager.RPC_Others(typeof(AscomanniBerserkEffect),
-                    nameof(RPCA_BooksBerserk), new object[] { player.playerID, dur });
+                    nameof(RPCA_BooksBerserk), player.playerID, dur);
             }
             // Only the local player refills, and it is not broadcast.
             if (BooksConfig.BerserkRefill.Value)

@@ -193,7 +193,7 @@ namespace RedRisingCards.Effects
             RPCA_BooksGravDive(player.playerID, dir.x, dir.y, seconds);
             if (Util.Players.Networked)
             {
-                NetworkingManager.RPC_Others(typeof(GravbootDiveEffect), "RPCA_BooksGravDive", new object[] { player.playerID, dir.x, dir.y, seconds });
+                NetworkingManager.RPC_Others(typeof(GravbootDiveEffect), nameof(RPCA_BooksGravDive), player.playerID, dir.x, dir.y, seconds);
             }
             if (!logged)
             {
@@ -291,7 +291,7 @@ namespace RedRisingCards.Effects
                 RPCA_BooksGravRam(at.x, at.y, diveDir.x, diveDir.y, blocked);
                 if (Util.Players.Networked)
                 {
-                    NetworkingManager.RPC_Others(typeof(GravbootDiveEffect), "RPCA_BooksGravRam", new object[] { at.x, at.y, diveDir.x, diveDir.y, blocked });
+                    NetworkingManager.RPC_Others(typeof(GravbootDiveEffect), nameof(RPCA_BooksGravRam), at.x, at.y, diveDir.x, diveDir.y, blocked);
                 }
                 if (!loggedRam)
                 {
@@ -346,7 +346,7 @@ namespace RedRisingCards.Effects
                 float scale = Mathf.Max(0.6f, Mathf.Abs(p.transform.lossyScale.x));
                 Vector2 pos = p.transform.position;
                 Vector2 dir = new Vector2(dx, dy);
-                RazorStreak.Spawn(p.transform, Mathf.Clamp(seconds, 0.05f, 1f) + 0.05f, 1f * scale, Thrust);
+                RazorStreak.Spawn(p.transform, Mathf.Clamp(seconds, 0.05f, 1f) + 0.05f, scale, Thrust);
                 UnlockFx.Flash(pos, 2.6f, new Color(0.9f, 0.96f, 1f, 1f), 0.18f, 31);
                 UnlockFx.Ring(pos - dir * 0.4f, 0.3f, 2.4f, Thrust, 0.26f, 30);
                 GamefeelManager.GameFeel(dir * 0.7f);

@@ -34,7 +34,7 @@ namespace RedRisingCards.Effects
             RPCA_Launch(target.playerID, v.x, v.y, flying);
             if (Players.Networked)
             {
-                NetworkingManager.RPC_Others(typeof(Launch), nameof(RPCA_Launch), new object[] { target.playerID, v.x, v.y, flying });
+                NetworkingManager.RPC_Others(typeof(Launch), nameof(RPCA_Launch), target.playerID, v.x, v.y, flying);
             }
         }
 

@@ -1419,7 +1419,7 @@ namespace RedRisingCards.Effects
             SweepRange(form, sign, out from, out to);
             try
             {
-                RazorArc.Spawn(base.transform, baseDeg, from * flip, to * flip, reach,
+                RazorArc.Spawn(transform, baseDeg, from * flip, to * flip, reach,
                     form.TrailInnerLead * reach, form.TrailInnerTail * reach,
                     form.SwingTime, form.TrailFade, form.Tint);
             }
@@ -1432,7 +1432,7 @@ namespace RedRisingCards.Effects
                 {
                     // Remote machines get an extra 0.08 s on the streak to cover RPC delay.
                     float flight = LungeDistance / LungeSpeed + (RedRisingCards.Util.Players.IsLocal(data) ? 0.02f : 0.10f);
-                    RazorStreak.Spawn(base.transform, flight, RedRisingCards.Util.Players.Radius(player) * 1.5f, form.Tint);
+                    RazorStreak.Spawn(transform, flight, RedRisingCards.Util.Players.Radius(player) * 1.5f, form.Tint);
                 }
                 catch (Exception e) { Plugin.Log?.LogWarning($"Razor lunge streak failed: {e.Message}"); }
             }

@@ -2,8 +2,5 @@ namespace RedRisingCards.Effects
 {
     public class ReaperScytheForm : StackingEffect
     {
-        public ReaperScytheForm()
-        {
-        }
     }
 }

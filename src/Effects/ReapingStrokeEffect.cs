@@ -51,7 +51,7 @@ namespace RedRisingCards.Effects
                 // counter; a zero or negative setting adds nothing.
                 if (blk != null && refund > 0f) blk.counter += refund;
 
-                Vector2 pos = ((Component)target).transform.position;
+                Vector2 pos = target.transform.position;
                 // Plays locally first, then sends to everyone else, so the owner sees the cut even
                 // offline and is not sent their own copy.
                 RPCA_Reap(player.playerID, pos.x, pos.y);

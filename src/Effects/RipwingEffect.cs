@@ -30,14 +30,14 @@ namespace RedRisingCards.Effects
         {
             // With no Ripwing card the multiplier is a neutral 1, and an installed card's setting
             // is held within 0.5 to 3.
-            if (!(c != null) || c.GetComponent<RipwingEffect>() == null) return 1f;
+            if (c == null || c.GetComponent<RipwingEffect>() == null) return 1f;
             return Mathf.Clamp(Plugin.RipwingSpeed.Value, 0.5f, 3f);
         }
 
         internal static float ExtraFlight(Component c)
         {
             // No extra flight without the card; a negative setting is floored at 0.
-            if (!(c != null) || c.GetComponent<RipwingEffect>() == null) return 0f;
+            if (c == null || c.GetComponent<RipwingEffect>() == null) return 0f;
             return Mathf.Max(0f, Plugin.RipwingExtraFlight.Value);
         }
 
@@ -98,10 +98,10 @@ namespace RedRisingCards.Effects
             // world size on scaled players.
             float used = Mathf.Max(0.1f, Mathf.Abs(transform.lossyScale.x));
             float flicker = 0.85f + 0.15f * Mathf.Sin(Time.time * 47f);
-            nose.transform.localPosition = (Vector3)(n * 0.75f);
+            nose.transform.localPosition = n * 0.75f;
             nose.transform.localScale = new Vector3(1.6f * flicker, 1.6f * flicker, 1f);
 
-            wake.transform.localPosition = (Vector3)(-n * 0.1f);
+            wake.transform.localPosition = -n * 0.1f;
             wake.transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(-n.y, -n.x) * Mathf.Rad2Deg);
             // Wake length follows speed: at 20 speed it is 2.4, clamped to 0.8..3.5 before the
             // scale correction.
@@ -125,9 +125,9 @@ namespace RedRisingCards.Effects
             {
                 if (other == null || other == player || other.data == null || other.data.dead) continue;
                 if (other.teamID == player.teamID) continue;
-                if (!((Component)other).gameObject.activeInHierarchy) continue;
+                if (!other.gameObject.activeInHierarchy) continue;
                 // Contact means centers within both radii plus a 0.35 margin.
-                if (((Vector2)((Component)other).transform.position - myC).magnitude > myR + Players.Radius(other) + 0.35f) continue;
+                if (((Vector2)other.transform.position - myC).magnitude > myR + Players.Radius(other) + 0.35f) continue;
                 float last;
                 if (lastRam.TryGetValue(other.playerID, out last) && now - last < cd) continue;
                 // The cooldown stamp is set before the ram, so a failing ram still waits out the
@@ -139,7 +139,7 @@ namespace RedRisingCards.Effects
 
         private void Ram(Player other, Vector2 v)
         {
-            Vector2 otherPos = ((Component)other).transform.position;
+            Vector2 otherPos = other.transform.position;
             // With near-zero velocity, falls back to the direction from owner to target so
             // normalized is never taken of zero.
             Vector2 dir = v.sqrMagnitude > 0.01f ? v.normalized : (otherPos - (Vector2)transform.position).normalized;

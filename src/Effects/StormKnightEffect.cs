@@ -163,7 +163,7 @@ namespace RedRisingCards.Effects
                 Player struck = targetID >= 0 ? Players.ById(targetID) : null;
                 // Prefers the player's current position on each client, since it may have moved
                 // after the owner sent.
-                if (struck != null && ((Component)struck).gameObject.activeInHierarchy) at = (Vector2)((Component)struck).transform.position;
+                if (struck != null && struck.gameObject.activeInHierarchy) at = struck.transform.position;
 
                 LightningFx.Bolt(at, crimson);
                 DrawArc(at, arcID, new Vector2(ax, ay), crimson);
@@ -180,7 +180,7 @@ namespace RedRisingCards.Effects
             if (id < 0) return;
             Vector2 to = fallback;
             Player p = Players.ById(id);
-            if (p != null && ((Component)p).gameObject.activeInHierarchy) to = (Vector2)((Component)p).transform.position;
+            if (p != null && p.gameObject.activeInHierarchy) to = p.transform.position;
             LightningFx.Arc(from, to, crimson);
         }
     }

@@ -224,7 +224,7 @@ namespace RedRisingCards.Effects
             RPCA_Thunderhead(player.playerID, target.playerID, at.x, at.y);
             if (Players.Networked)
             {
-                UnboundLib.NetworkingManager.RPC_Others(typeof(ThunderheadEffect), nameof(RPCA_Thunderhead), new object[] { player.playerID, target.playerID, at.x, at.y });
+                UnboundLib.NetworkingManager.RPC_Others(typeof(ThunderheadEffect), nameof(RPCA_Thunderhead), player.playerID, target.playerID, at.x, at.y);
             }
 
             if (!logged)

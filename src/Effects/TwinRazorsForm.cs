@@ -7,9 +7,6 @@ namespace RedRisingCards.Effects
 {
     public class TwinRazorsForm : StackingEffect
     {
-        public TwinRazorsForm()
-        {
-        }
     }
 
     // A javelin projectile with its own art sprite that can cut thin platforms
