@@ -15,7 +15,7 @@ using UnityEngine;
 namespace RedRisingCards {
     [BepInDependency("com.willis.rounds.unbound")]
     // Maps Extended is an optional soft dependency: the Sky Citadel map is written next to the mod dll.
-    [BepInDependency("io.olavim.rounds.mapsextended", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(MapsExtendedId, BepInDependency.DependencyFlags.SoftDependency)]
     [BepInPlugin(ModId, ModName, Version)]
     [BepInProcess("Rounds.exe")]
     public class Plugin : BaseUnityPlugin {

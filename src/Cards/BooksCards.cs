@@ -38,7 +38,7 @@ namespace RedRisingCards.Cards
         internal static void Register()
         {
             // Razor Lash is only offered to players that hold one of the Razor cards
-            CardGate.Unlocks[RazorLash] = new[] { "Razor", "Reaper Scythe", "Twin Razors" };
+            CardGate.Unlocks[RazorLash] = new[] { CardGate.Razor, CardGate.ReaperScythe, CardGate.TwinRazors };
 
             // Each BuildCard registers one card type with UnboundLib; the log line below counts
             // these seven by hand, so adding or removing one means changing that count too.

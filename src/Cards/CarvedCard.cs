@@ -71,7 +71,7 @@ namespace RedRisingCards.Cards
 
         public override string GetModName()
         {
-            return "RR";
+            return Plugin.ModInitials;
         }
     }
 }

@@ -90,7 +90,7 @@ namespace RedRisingCards.Cards
 
         public override string GetModName()
         {
-            return "RR";
+            return Plugin.ModInitials;
         }
     }
 }

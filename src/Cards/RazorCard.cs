@@ -24,7 +24,7 @@ namespace RedRisingCards.Cards
             base.OnAddCard(player, gun, gunAmmo, data, health, gravity, block, characterStats);
             // Arms CardGate with the title "Reaper Scythe", which must match that card's GetTitle
             // exactly.
-            CardGate.Arm(player, "Reaper Scythe");
+            CardGate.Arm(player, CardGate.ReaperScythe);
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)

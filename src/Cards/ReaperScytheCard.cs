@@ -19,7 +19,7 @@ namespace RedRisingCards.Cards
         {
             base.OnAddCard(player, gun, gunAmmo, data, health, gravity, block, characterStats);
             // Re-arms the gate for "Twin Razors", replacing the title armed by Razor.
-            CardGate.Arm(player, "Twin Razors");
+            CardGate.Arm(player, CardGate.TwinRazors);
         }
 
         public override void OnRemoveCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
@@ -35,9 +35,7 @@ namespace RedRisingCards.Cards
 
         protected override string GetDescription()
         {
-            // RazorEffect.Forms is indexed by step: 0 is the razor, 1 is the scythe, 2 is the twin
-            // razors. The array needs at least three entries.
-            return $"Requires Razor. Huge {RazorEffect.Forms[1].Arc:0}° sweeps hook enemies onto the blade.";
+            return $"Requires Razor. Huge {RazorEffect.Forms[RazorEffect.ScytheForm].Arc:0}° sweeps hook enemies onto the blade.";
         }
 
         protected override GameObject GetCardArt()
@@ -54,8 +52,8 @@ namespace RedRisingCards.Cards
         {
             // Reach is shown as the ratio of scythe to razor. A reach going from 2 to 3 shows as
             // +50%; a reach of zero on the razor form would divide by zero.
-            var from = RazorEffect.Forms[0];
-            var to = RazorEffect.Forms[1];
+            var from = RazorEffect.Forms[RazorEffect.StraightForm];
+            var to = RazorEffect.Forms[RazorEffect.ScytheForm];
             return new CardInfoStat[]
             {
                 new CardInfoStat { positive = true, stat = "Damage", amount = $"x{to.Damage:0.#}", simepleAmount = CardInfoStat.SimpleAmount.notAssigned },

@@ -36,6 +36,6 @@ namespace RedRisingCards.Cards
             }
         }
 
-        public override string GetModName() => "RR";
+        public override string GetModName() => Plugin.ModInitials;
     }
 }

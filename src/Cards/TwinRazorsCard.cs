@@ -49,7 +49,7 @@ namespace RedRisingCards.Cards
             {
                 new CardInfoStat { positive = true, stat = "Every cut", amount = "Lunges", simepleAmount = CardInfoStat.SimpleAmount.notAssigned },
                 new CardInfoStat { positive = true, stat = "Caught shots", amount = Plugin.TwinDeflects.Value ? "Return" : "Cut", simepleAmount = CardInfoStat.SimpleAmount.notAssigned },
-                new CardInfoStat { positive = false, stat = "Damage/cut", amount = $"x{RazorEffect.Forms[2].Damage:0.##}", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
+                new CardInfoStat { positive = false, stat = "Damage/cut", amount = $"x{RazorEffect.Forms[RazorEffect.TwinForm].Damage:0.##}", simepleAmount = CardInfoStat.SimpleAmount.notAssigned }
             };
         }
 

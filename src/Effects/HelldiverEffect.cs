@@ -336,7 +336,7 @@ namespace RedRisingCards.Effects
 			from = Mathf.Max(0f, from);
 			if (to < from) return 0;
 			return CarveUtil.Capsule(start + dir * from, start + dir * to,
-				radius, CarveFilter.All, 1.3f);
+				radius, CarveFilter.All, CarveUtil.ThinThickness);
 		}
 
 		private bool InsideTerrain()

@@ -402,7 +402,7 @@ namespace RedRisingCards.Effects
                 {
                     // Carved on every client from the same point and size, so the terrain stays
                     // the same for everyone.
-                    CarveUtil.Circle(point, crater, CarveFilter.All, 1.3f);
+                    CarveUtil.Circle(point, crater, CarveFilter.All, CarveUtil.ThinThickness);
                 }
 
                 UnlockFx.Ring(point, 0.4f, Mathf.Max(1f, radius), RainColor, 0.38f, 30);

@@ -69,12 +69,12 @@ namespace RedRisingCards.Effects
         /// With ShowAfterShot at 0.6, two extra copies give base times 2.2, capped at 200 degrees
         /// per second to match ParasiteHoming.MaxTurnRate.
         /// </summary>
-        internal float TurnRate => Mathf.Min(200f, Plugin.ParasiteTurnRate.Value * (1f + ShowAfterShot * Extra(4)));
+        internal float TurnRate => Mathf.Min(ParasiteHoming.MaxTurnRate, Plugin.ParasiteTurnRate.Value * (1f + ShowAfterShot * Extra(4)));
         /// <summary>
         /// Each extra copy widens the cone by 10 degrees, capped at 36 to match
         /// ParasiteHoming.MaxHalfCone.
         /// </summary>
-        internal float Cone => Mathf.Min(36f, Plugin.ParasiteCone.Value + 10f * Extra(4));
+        internal float Cone => Mathf.Min(ParasiteHoming.MaxHalfCone, Plugin.ParasiteCone.Value + 10f * Extra(4));
         internal float Range => Plugin.ParasiteRange.Value;
         private float LineLength => Plugin.ParasiteLineLength.Value * (1f + 0.25f * Extra(4));
 
@@ -281,7 +281,7 @@ namespace RedRisingCards.Effects
             float insideDist = 0f;
             // Razor javelins may cut through up to six thin platforms when platform cutting is
             // enabled.
-            int cuts = javelin && Plugin.RazorCutPlatforms.Value ? 6 : 0;
+            int cuts = javelin && Plugin.RazorCutPlatforms.Value ? RazorEffect.MaxJavelinCuts : 0;
             CutThrough.Clear();
             // Stops at 1200 steps (10 simulated seconds), at the configured length, or once
             // MaxDots are placed.
@@ -330,7 +330,7 @@ namespace RedRisingCards.Effects
                     // Razor platform cutting: a thin platform is cut through and the preview
                     // continues past it instead of bouncing.
                     if (cuts > 0
-                        && RedRisingCards.Terrain.CarveUtil.IsThin(hit.collider, 1.3f))
+                        && RedRisingCards.Terrain.CarveUtil.IsThin(hit.collider, RedRisingCards.Terrain.CarveUtil.ThinThickness))
                     {
                         cuts--;
                         CutThrough.Add(hit.collider);

@@ -48,7 +48,7 @@ namespace RedRisingCards.Effects
                 {
                     // Column s starts at vertex s*3; r picks the inner-mid (0) or mid-outer (1)
                     // band.
-                    int i0 = s * 3 + r, i1 = (s + 1) * 3 + r;
+                    int i0 = s * Rings + r, i1 = (s + 1) * Rings + r;
                     tris[ti++] = i0; tris[ti++] = i1; tris[ti++] = i1 + 1;
                     tris[ti++] = i0; tris[ti++] = i1 + 1; tris[ti++] = i0 + 1;
                 }
@@ -63,8 +63,8 @@ namespace RedRisingCards.Effects
         /// <summary>
         /// Sized for Segments+1 columns of Rings vertices, matching the triangle indexing.
         /// </summary>
-        private readonly Vector3[] verts = new Vector3[(Segments + 1) * 3];
-        private readonly Color[] cols = new Color[(Segments + 1) * 3];
+        private readonly Vector3[] verts = new Vector3[(Segments + 1) * Rings];
+        private readonly Color[] cols = new Color[(Segments + 1) * Rings];
 
         private Mesh mesh;
         private Transform follow;
@@ -111,7 +111,7 @@ namespace RedRisingCards.Effects
                 float midR = Mathf.Lerp(innerR, outer, 0.7f);
                 // Opacity rises toward the head; u^1.2 keeps the tail faint.
                 float layer = alphaMul * Mathf.Pow(u, 1.2f);
-                int v = s * 3;
+                int v = s * Rings;
                 verts[v] = dir * innerR;
                 verts[v + 1] = dir * midR;
                 verts[v + 2] = dir * outer;

@@ -165,17 +165,17 @@ namespace RedRisingCards.Effects
         // Applies the config values to the profiles and fits each swing into its cooldown.
         internal static void ApplyConfig()
         {
-            Form straight = Forms[0];
+            Form straight = Forms[StraightForm];
             straight.Reach = Mathf.Clamp(Plugin.RazorReach.Value, 0.5f, 12f);
             straight.Arc = Mathf.Clamp(Plugin.RazorArc.Value, 10f, 340f);
             straight.Cooldown = Mathf.Clamp(Plugin.RazorCooldown.Value, 0.05f, 3f);
-            Form scythe = Forms[1];
+            Form scythe = Forms[ScytheForm];
             scythe.Reach = Mathf.Clamp(Plugin.ScytheReach.Value, 0.5f, 12f);
             scythe.Arc = Mathf.Clamp(Plugin.ScytheArc.Value, 10f, 340f);
             scythe.Cooldown = Mathf.Clamp(Plugin.ScytheCooldown.Value, 0.05f, 3f);
             scythe.Damage = Mathf.Max(0f, Plugin.ScytheDamage.Value);
             scythe.Pull = Mathf.Max(0f, Plugin.ScythePull.Value);
-            Form twin = Forms[2];
+            Form twin = Forms[TwinForm];
             twin.Reach = Mathf.Clamp(Plugin.TwinReach.Value, 0.5f, 12f);
             twin.Arc = Mathf.Clamp(Plugin.TwinArc.Value, 10f, 340f);
             twin.Cooldown = Mathf.Clamp(Plugin.TwinCooldown.Value, 0.05f, 3f);
@@ -878,7 +878,7 @@ namespace RedRisingCards.Effects
         {
             if (c == null) return false;
             if (ThinCache.TryGetValue(c, out bool thin)) return thin;
-            thin = RedRisingCards.Terrain.CarveUtil.IsThin(c, 1.3f);
+            thin = RedRisingCards.Terrain.CarveUtil.IsThin(c, RedRisingCards.Terrain.CarveUtil.ThinThickness);
             ThinCache[c] = thin;
             return thin;
         }
@@ -912,9 +912,9 @@ namespace RedRisingCards.Effects
         // One cut, done locally and broadcast to everyone else.
         internal static int OwnerCut(Vector2 center)
         {
-            int cut = LocalCut(center.x, center.y, CutRadius, 1.3f);
+            int cut = LocalCut(center.x, center.y, CutRadius, RedRisingCards.Terrain.CarveUtil.ThinThickness);
             if (RedRisingCards.Util.Players.Networked)
-                NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Cut), center.x, center.y, CutRadius, 1.3f);
+                NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Cut), center.x, center.y, CutRadius, RedRisingCards.Terrain.CarveUtil.ThinThickness);
             return cut;
         }
 
@@ -1067,7 +1067,7 @@ namespace RedRisingCards.Effects
 
             var form = CurrentForm;
             RazorJavelin jav = bullet.GetComponent<RazorJavelin>() ?? bullet.AddComponent<RazorJavelin>();
-            jav.Init(form.Scythe ? ScytheSprite : StraightSprite, form.SpriteWidth * BodyScale(), form.Scythe, form.Scythe ? 0.127f : 0.124f, form.Scythe ? 0.0774f : 0.5f);
+            jav.Init(form.Scythe ? ScytheSprite : StraightSprite, form.SpriteWidth * BodyScale(), form.Scythe, form.Scythe ? FxSpec.RazorScythePivotX : FxSpec.RazorStraightPivotX, form.Scythe ? FxSpec.RazorScythePivotY : FxSpec.RazorStraightPivotY);
 
             if (Plugin.RazorCutPlatforms.Value)
             {
@@ -1696,8 +1696,8 @@ namespace RedRisingCards.Effects
         }
 
         // The two blade sprites, loaded once and shared.
-        internal static Sprite StraightSprite => straightSprite ?? (straightSprite = LoadSprite("razor_straight", 0.124f, 0.500f));
-        internal static Sprite ScytheSprite { get { return scytheSprite ?? (scytheSprite = LoadSprite("razor_scythe", 0.127f, 0.0774f)); } }
+        internal static Sprite StraightSprite => straightSprite ?? (straightSprite = LoadSprite("razor_straight", FxSpec.RazorStraightPivotX, FxSpec.RazorStraightPivotY));
+        internal static Sprite ScytheSprite { get { return scytheSprite ?? (scytheSprite = LoadSprite("razor_scythe", FxSpec.RazorScythePivotX, FxSpec.RazorScythePivotY)); } }
 
         private static Sprite LoadSprite(string name, float pivotX, float pivotY)
         {

@@ -116,7 +116,7 @@ namespace RedRisingCards.Effects
             trail = GetComponent<RayCastTrail>();
             if (trail == null) return;
             // Each arming grants six cuts for the whole flight.
-            cutsLeft = 6;
+            cutsLeft = RazorEffect.MaxJavelinCuts;
             Cutters[trail] = this;
         }
 
@@ -195,7 +195,7 @@ namespace RedRisingCards.Effects
                 if (h.distance <= hit.distance) return false;                         // player is first
             }
             // Only platforms at most 1.3 thick count as cuttable.
-            if (!CarveUtil.IsThin(col, 1.3f)) return false;
+            if (!CarveUtil.IsThin(col, CarveUtil.ThinThickness)) return false;
             entry = hit.point;
             return true;
         }
