@@ -86,7 +86,7 @@ namespace RedRisingCards.Effects
 			if (block != null) block.BlockAction += OnBlock;
 			sparks = Visuals.MakeEmitter(transform, "RR_DrillSparks",
 				new Color(1f, 0.85f, 0.4f), new Color(1f, 0.45f, 0.1f),
-				8f, 16f, 0.2f, 0.4f, EndSpeedFraction, 140f, 25f);
+				8f, 16f, 0.2f, 0.4f, 0.3f, 140f, 25f);
 			debris = Visuals.MakeEmitter(transform, "RR_DrillDebris",
 				new Color(0.85f, 0.85f, 0.85f), new Color(0.55f, 0.5f, 0.45f),
 				6f, 14f, 0.25f, 0.55f, 0.45f, 0f, 60f);

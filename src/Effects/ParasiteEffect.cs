@@ -18,8 +18,7 @@ namespace RedRisingCards.Effects
         internal const string ModeAlways = "Always";
 
         /// <summary>
-        /// Seconds the line lingers after the local player's last shot; the same factor also scales
-        /// turn-rate growth per extra copy and dot alpha.
+        /// Seconds the line lingers after the local player's last shot.
         /// </summary>
         private const float ShowAfterShot = 0.6f;
         private const float MinDrillToContinue = 2f;
@@ -66,10 +65,10 @@ namespace RedRisingCards.Effects
         private float drillBudget;
 
         /// <summary>
-        /// With ShowAfterShot at 0.6, two extra copies give base times 2.2, capped at 200 degrees
+        /// Each extra copy adds 60%, so two extra copies give base times 2.2, capped at 200 degrees
         /// per second to match ParasiteHoming.MaxTurnRate.
         /// </summary>
-        internal float TurnRate => Mathf.Min(ParasiteHoming.MaxTurnRate, Plugin.ParasiteTurnRate.Value * (1f + ShowAfterShot * Extra(4)));
+        internal float TurnRate => Mathf.Min(ParasiteHoming.MaxTurnRate, Plugin.ParasiteTurnRate.Value * (1f + 0.6f * Extra(4)));
         /// <summary>
         /// Each extra copy widens the cone by 10 degrees, capped at 36 to match
         /// ParasiteHoming.MaxHalfCone.
@@ -457,7 +456,7 @@ namespace RedRisingCards.Effects
                 dot.transform.localScale = new Vector3(s, s, 1f);
                 Color c = seekerArmed ? SeekerLineColor : LineColor;
                 // Plain dot alpha runs from 0.85 near the gun down to about 0.25 at the tail.
-                c.a = bounce ? 0.95f : 0.25f + ShowAfterShot * fade;
+                c.a = bounce ? 0.95f : 0.25f + 0.6f * fade;
                 if (inside) c.a *= 0.35f;
                 dot.color = c;
             }

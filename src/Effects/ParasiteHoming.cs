@@ -15,7 +15,7 @@ namespace RedRisingCards.Effects
 
 
         /// <summary>
-        /// Also reused in FindTarget as the minimum target distance.
+        /// Seconds after the shot before the bullet starts to steer.
         /// </summary>
         internal const float StartDelay = 0.05f;
         internal const float MaxSteerTime = 1.5f;
@@ -138,7 +138,7 @@ namespace RedRisingCards.Effects
 
                 Vector2 to = (Vector2)p.transform.position - pos;
                 float d = to.magnitude;
-                if (d > range || d < StartDelay) continue;
+                if (d > range || d < 0.05f) continue;
                 float angle = Vector2.Angle(v, to);
                 if (angle > cone) continue;
                 // Lower score wins; each unit of distance weighs as half a degree, so at 10 units

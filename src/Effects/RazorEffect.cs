@@ -1498,7 +1498,7 @@ namespace RedRisingCards.Effects
                 if (form.Twin && b == 1)
                 {
                     Vector2 lateral = new Vector2(-aim.y, aim.x) * flip;
-                    anchor += (-lateral * LungeExitFraction - aim * 0.1f) * m;
+                    anchor += (-lateral * 0.18f - aim * 0.1f) * m;
                 }
 
                 var trans = blades[b].transform;
@@ -1546,7 +1546,7 @@ namespace RedRisingCards.Effects
             {
                 float u = t / swing;
                 offset = Mathf.Lerp(from, to, SwingCurve(u));
-                thrust = (form.Scythe ? 0.25f : LungeExitFraction)
+                thrust = (form.Scythe ? 0.25f : 0.18f)
                     * Mathf.Sin(Mathf.Min(1f, u * 1.4f) * Mathf.PI);
                 locked = 1f;
             }

@@ -460,8 +460,8 @@ namespace RedRisingCards.Effects
             dashTimeLeft -= dt;
         }
 
-        /// <summary>Any enemy whose body the travelled path passed within (own radius + theirs + exit
-        /// margin) takes the charge damage + launch — once per charge.</summary>
+        /// <summary>Any enemy whose body the travelled path passed within (own radius + theirs + 0.35)
+        /// takes the charge damage + launch — once per charge.</summary>
         private void Contact(Vector2 from, Vector2 to)
         {
             if (PlayerManager.instance == null || player == null)
@@ -483,9 +483,8 @@ namespace RedRisingCards.Effects
                 // near-zero segment falls back to the start point.
                 float t = path.sqrMagnitude > 1e-6f ? Mathf.Clamp01(Vector2.Dot(c - from, path) / path.sqrMagnitude) : 0f;
                 Vector2 nearest = from + path * t;
-                // ExitFraction doubles as the extra contact margin in world units, so changing it
-                // also changes hit reach.
-                if ((c - nearest).magnitude > ownR + Players.Radius(other) + ExitFraction)
+                // A margin of 0.35 world units beyond both radii counts as contact.
+                if ((c - nearest).magnitude > ownR + Players.Radius(other) + 0.35f)
                     continue;
 
                 // Recorded before the block check, so a blocked enemy is not hit again later in
