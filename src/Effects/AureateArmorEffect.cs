@@ -104,10 +104,10 @@ namespace RedRisingCards.Effects
                 UnlockFx.Ring(transform.position, 0.5f, 3.2f, Gold, 0.45f, 30);
             }
             Sfx.Play("armor", 1f, 1f);
-            ImperatorPlateEffect def = GetComponent<ImperatorPlateEffect>();
-            if (def != null)
+            ImperatorPlateEffect plate = GetComponent<ImperatorPlateEffect>();
+            if (plate != null)
             {
-                def.Nova();
+                plate.Nova();
             }
             if (!logged)
             {

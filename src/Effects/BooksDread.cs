@@ -17,10 +17,10 @@ namespace RedRisingCards.Effects
             // A null player maps to full damage, so callers can pass an unresolved attacker
             // without checking.
             if (p == null) return 1f;
-            var field = p.GetComponent<BooksDread>();
+            var dread = p.GetComponent<BooksDread>();
             // Example: a cut of 0.3 gives a factor of 0.7; once the window lapses the factor is
             // back to 1 even before End runs.
-            return field != null && field.Active ? 1f - field.Cut : 1f;
+            return dread != null && dread.Active ? 1f - dread.Cut : 1f;
         }
 
         private Player player;
@@ -50,8 +50,8 @@ namespace RedRisingCards.Effects
             {
                 // One component per player; a repeat dread reuses it rather than stacking a
                 // second.
-                var field = target.GetComponent<BooksDread>() ?? target.gameObject.AddComponent<BooksDread>();
-                field.Apply(seconds, cut, slow);
+                var dread = target.GetComponent<BooksDread>() ?? target.gameObject.AddComponent<BooksDread>();
+                dread.Apply(seconds, cut, slow);
             }
             catch (Exception ex) { Plugin.Log?.LogWarning($"Fear Knight dread failed: {ex.Message}"); }
         }

@@ -32,15 +32,15 @@ namespace RedRisingCards.Effects
                 if (len < 0.001f) continue;
                 var u = d / len;
                 var ov = thickness * 0.3f;                     // slight overlap hides the corners
-                var s = a - u * ov;
-                var s_ = Visuals.MakeWorldSprite("RR_BooksLine", transform, Visuals.BeamSprite, color, 0, order);
-                var tr = s_.transform;
-                tr.position = new Vector3(s.x, s.y, 0f);
+                var start = a - u * ov;
+                var sprite = Visuals.MakeWorldSprite("RR_BooksLine", transform, Visuals.BeamSprite, color, 0, order);
+                var tr = sprite.transform;
+                tr.position = new Vector3(start.x, start.y, 0f);
                 tr.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(u.y, u.x) * Mathf.Rad2Deg);
                 // Each edge is lengthened by the overlap at both ends; the 4× on thickness
                 // presumably matches the beam sprite's thin texture.
                 tr.localScale = new Vector3(len + ov * 2f, thickness * 4f, 1f);
-                parts.Add(s_);
+                parts.Add(sprite);
                 alphas.Add(alpha);
             }
         }

@@ -45,11 +45,11 @@ namespace RedRisingCards.Effects
 
         private void OnShot(GameObject bullet)
         {
-            bool hadPhase = Cloaked;
-            if (hadPhase) { revealedByShotAt = Time.time; EndCloak(); }
+            bool wasCloaked = Cloaked;
+            if (wasCloaked) { revealedByShotAt = Time.time; EndCloak(); }
             // A shot within 0.05s after the cloak broke still counts as fired from the cloak,
             // covering several projectiles from one trigger.
-            if (bullet == null || (!hadPhase && Time.time - revealedByShotAt > 0.05f)) return;
+            if (bullet == null || (!wasCloaked && Time.time - revealedByShotAt > 0.05f)) return;
             // A shot fired out of the cloak by a Howler ambusher is marked as an ambush shot.
             if (GetComponent<HowlerAmbushEffect>() != null && bullet.GetComponent<AmbushShot>() == null)
                 bullet.AddComponent<AmbushShot>();

@@ -93,7 +93,7 @@ namespace RedRisingCards.Effects
             {
                 return;
             }
-            // Ripwing Engines lengthen each flight.
+            // Ripwing lengthens each flight.
             float duration = Plugin.BootsDuration.Value + RipwingEffect.ExtraFlight(this);
             if (duration <= 0f)
             {
@@ -296,12 +296,12 @@ namespace RedRisingCards.Effects
             {
                 return jetMaterial;
             }
-            Material bean = Util.Visuals.SpriteMaterial(gameObject);
-            if (bean == null)
+            Material spriteMaterial = Util.Visuals.SpriteMaterial(gameObject);
+            if (spriteMaterial == null)
             {
                 return null;
             }
-            jetMaterial = new Material(bean)
+            jetMaterial = new Material(spriteMaterial)
             {
                 name = "RR_JetMat",
                 mainTexture = Util.Visuals.GlowSprite.texture,

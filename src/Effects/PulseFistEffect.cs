@@ -177,8 +177,8 @@ namespace RedRisingCards.Effects
             // A (nearly) full charge triggers CometGauntlet's punch on the owner's machine.
             if (released >= 0.97f && IsLocalOwner && player != null)
             {
-                CometGauntletEffect punch = player.GetComponent<CometGauntletEffect>();
-                if (punch != null) punch.OwnerPunch();
+                CometGauntletEffect comet = player.GetComponent<CometGauntletEffect>();
+                if (comet != null) comet.OwnerPunch();
             }
         }
 

@@ -194,11 +194,11 @@ namespace RedRisingCards.Effects
                 const float floor = 0.95f;        // of the cooldown, always
                 // Each swing plus its recovery is squeezed to fit within 95% of the cooldown,
                 // never stretched. Example: straight razor 0.085 + 0.10 = 0.185 s against a 0.20 s
-                // cooldown gives bond = min(1, 0.19 / 0.185) = 1, so it is unchanged. At a 0.10 s
-                // cooldown, bond = 0.095 / 0.185 ≈ 0.51, and the swing becomes ≈ 0.044 s.
-                float bond = Mathf.Min(1f, form.Cooldown * floor / Mathf.Max(0.01f, form.BaseSwing + form.BaseRecover));
-                form.SwingTime = form.BaseSwing * bond;
-                form.Recover = form.BaseRecover * bond;
+                // cooldown gives squeeze = min(1, 0.19 / 0.185) = 1, so it is unchanged. At a 0.10 s
+                // cooldown, squeeze = 0.095 / 0.185 ≈ 0.51, and the swing becomes ≈ 0.044 s.
+                float squeeze = Mathf.Min(1f, form.Cooldown * floor / Mathf.Max(0.01f, form.BaseSwing + form.BaseRecover));
+                form.SwingTime = form.BaseSwing * squeeze;
+                form.Recover = form.BaseRecover * squeeze;
             }
         }
 
@@ -559,8 +559,8 @@ namespace RedRisingCards.Effects
                 // The hitmark point comes from the first target hit only.
                 if (!hit) hitPoint = PointOnArc(origin, aim, toOther, form.Arc * 0.5f, radius, reach);
                 hit = true;
-                var ohh = other.data.healthHandler;
-                if (ohh == null) continue;
+                var otherHealth = other.data.healthHandler;
+                if (otherHealth == null) continue;
                 // A blocking foe still counts as hit for the swing's visuals but takes no damage
                 // or force.
                 if (other.data.block != null && other.data.block.IsBlocking()) continue;
@@ -580,7 +580,7 @@ namespace RedRisingCards.Effects
                     HowlerAmbushEffect.OnAmbushHit(player, other, other.transform.position);
                 }
                 ReapingStrokeEffect.TryReap(player, other, ref dmg);
-                ohh.CallTakeDamage(dir * dmg, other.transform.position, null, player, true);
+                otherHealth.CallTakeDamage(dir * dmg, other.transform.position, null, player, true);
                 // The scythe pulls foes toward the attacker with a lift of 35% of the pull. Other
                 // forms push them away along the hit direction.
                 Vector2 recoil = form.Pull > 0f
@@ -589,7 +589,7 @@ namespace RedRisingCards.Effects
                 // Impulses of magnitude 1 or less are skipped, which covers a zero pull or
                 // knockback.
                 if (recoil.sqrMagnitude > 1f)
-                    ohh.CallTakeForce(recoil, ForceMode2D.Impulse, false, false, 0.25f);
+                    otherHealth.CallTakeForce(recoil, ForceMode2D.Impulse, false, false, 0.25f);
             }
 
             if (hit) GamefeelManager.GameFeel(aim * 0.45f);

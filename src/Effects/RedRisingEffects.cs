@@ -177,9 +177,9 @@ namespace RedRisingCards.Effects
         {
             if (p == null || p.GetComponent<GildedSeekerEffect>() == null)
                 return false;
-            PeerlessScarredEffect scared = p.GetComponent<PeerlessScarredEffect>();
+            PeerlessScarredEffect scarred = p.GetComponent<PeerlessScarredEffect>();
             // Needs both this card and an armed PeerlessScarredEffect.
-            return scared != null && scared.Armed;
+            return scarred != null && scarred.Armed;
         }
 
         internal static float RechargeFactor(Component c)

@@ -17,7 +17,7 @@ namespace RedRisingCards.Effects
     ///
     /// VISUALS — LightningFx draws the jagged strike locally and via RPCA_Strike for everyone else.
     ///
-    /// WRATH OF THE HEAVENS — while the owner holds Wrath of the Heavens, the bolt is crimson and
+    /// WRATHBOLT — while the owner holds Wrathbolt, the bolt is crimson and
     /// uses its own per-target cooldown and strike delay, a damage factor from Wrathbolt, and the
     /// owner heals from the unblocked strike damage.
     /// </summary>
@@ -33,7 +33,7 @@ namespace RedRisingCards.Effects
         {
             if (target == null || player == null || data == null || !isActiveAndEnabled || data.dead) return;
 
-            // Wrath of the Heavens uses its own cooldown and delay.
+            // Wrathbolt uses its own cooldown and delay.
             bool wrath = WrathboltEffect.Owns(player);
             float cd = Mathf.Max(0f, wrath ? Plugin.WrathTargetCooldown.Value : Plugin.StormTargetCooldown.Value);
             float delay = Mathf.Max(0f, wrath ? Plugin.WrathStrikeDelay.Value : Plugin.StormDelay.Value);
@@ -120,7 +120,7 @@ namespace RedRisingCards.Effects
             if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(StormKnightEffect), nameof(RPCA_Strike), tid, arcIDs[0], arcIDs[1], primary.x, primary.y, arcPos[0].x, arcPos[0].y, arcPos[1].x, arcPos[1].y, crimson);
 
-            // Wrath of the Heavens: the owner heals from the unblocked strike damage.
+            // Wrathbolt: the owner heals from the unblocked strike damage.
             if (crimson) WrathboltEffect.OwnerLifesteal(player, owed, extra);
         }
 

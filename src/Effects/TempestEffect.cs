@@ -44,8 +44,8 @@ namespace RedRisingCards.Effects
                 return;
             }
 
-            StormKnightEffect tower = GetComponent<StormKnightEffect>();
-            if (tower == null || PlayerManager.instance == null)
+            StormKnightEffect storm = GetComponent<StormKnightEffect>();
+            if (storm == null || PlayerManager.instance == null)
             {
                 return;
             }
@@ -86,25 +86,25 @@ namespace RedRisingCards.Effects
                 .CompareTo(((Vector2)b.transform.position - origin).sqrMagnitude));
 
             // Extra copies add damage: base 20, extra 10 and Extra(3) of 2 give 40 per strike.
-            float towerDamage = Mathf.Max(0f, Plugin.TempestDamage.Value) +
+            float boltDamage = Mathf.Max(0f, Plugin.TempestDamage.Value) +
                                 Mathf.Max(0f, Plugin.TempestExtraDamage.Value) * Extra(3);
-            int towerCount = Mathf.Min(targets, candidates.Count);
+            int boltCount = Mathf.Min(targets, candidates.Count);
 
-            for (int i = 0; i < towerCount; i++)
+            for (int i = 0; i < boltCount; i++)
             {
-                tower.CallDown(candidates[i], towerDamage);
+                storm.CallDown(candidates[i], boltDamage);
             }
 
             // The static flag logs only the first block in the whole session, across all holders.
             if (!logged)
             {
                 logged = true;
-                Plugin.Log?.LogInfo($"Tempest: first block ({towerCount} of {candidates.Count} enemies in range struck for {towerDamage:0}).");
+                Plugin.Log?.LogInfo($"Tempest: first block ({boltCount} of {candidates.Count} enemies in range struck for {boltDamage:0}).");
             }
         }
     }
 
-    /// <summary>Willow Way: on blocking, unleashes your razor trail outward in a whirl.</summary>
+    /// <summary>Willow Way: on blocking, unleashes your razor outward in a whirl.</summary>
     public class WillowWayEffect : StackingEffect
     {
         private Block block;
@@ -133,17 +133,16 @@ namespace RedRisingCards.Effects
 
         private void OnBlock(BlockTrigger.BlockTriggerType trigger)
         {
-            // Only the local owner starts the whirl, and nothing happens without an active razor
-            // trail.
+            // Only the local owner starts the whirl, and nothing happens without an active razor.
             if (!Players.IsLocal(data) || data.dead || !data.isPlaying)
             {
                 return;
             }
 
-            RazorEffect trail = GetComponent<RazorEffect>();
-            if (trail != null && trail.isActiveAndEnabled)
+            RazorEffect razor = GetComponent<RazorEffect>();
+            if (razor != null && razor.isActiveAndEnabled)
             {
-                trail.OwnerWhirl();
+                razor.OwnerWhirl();
             }
         }
     }

@@ -45,9 +45,9 @@ namespace RedRisingCards.Patches
             float rageMul = RageKnightEffect.DamageMultiplier(gun.player);
             if (rageMul != 1f)
             {
-                ProjectileHit ancientHit = obj.GetComponent<ProjectileHit>();
-                if (ancientHit != null)
-                    ancientHit.damage *= rageMul;
+                ProjectileHit bulletHit = obj.GetComponent<ProjectileHit>();
+                if (bulletHit != null)
+                    bulletHit.damage *= rageMul;
             }
 
             // A javelin is recognised by its damage multiplier alone and returns early, so it
