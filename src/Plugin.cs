@@ -699,7 +699,7 @@ namespace RedRisingCards {
                 // There are three labels, one for each target above; adding a target needs a label
                 // too.
                 string[] names = { "PlayerVelocity.FixedUpdate (Twin Razors lunge)", "ProjectileHit.Hit (blade guard on hits)", "RayCastTrail.Update (blade guard in reach, javelin cuts)" };
-                System.Collections.Generic.List<string> status = new System.Collections.Generic.List<string>();
+                List<string> status = new List<string>();
                 for (int i = 0; i < names.Length; i++) {
                     // A target counts as patched only if it has a prefix owned by this Harmony id.
                     // Postfixes and transpilers are not checked.

@@ -42,13 +42,13 @@ namespace RedRisingCards.Cards
 
             // Each BuildCard registers one card type with UnboundLib; the log line below counts
             // these seven by hand, so adding or removing one means changing that count too.
-            UnboundLib.Cards.CustomCard.BuildCard<MercuryRainCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<PulseArmorOverloadCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<FearKnightCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<LightbringerCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<AscomanniBerserkCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<GravbootDiveCard>();
-            UnboundLib.Cards.CustomCard.BuildCard<RazorLashCard>();
+            CustomCard.BuildCard<MercuryRainCard>();
+            CustomCard.BuildCard<PulseArmorOverloadCard>();
+            CustomCard.BuildCard<FearKnightCard>();
+            CustomCard.BuildCard<LightbringerCard>();
+            CustomCard.BuildCard<AscomanniBerserkCard>();
+            CustomCard.BuildCard<GravbootDiveCard>();
+            CustomCard.BuildCard<RazorLashCard>();
 
             // The reset runs both when a point ends and when a battle starts, so no effect state
             // from one round carries into the next, even if one of the two hooks is skipped.

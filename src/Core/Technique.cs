@@ -68,7 +68,7 @@ namespace RedRisingCards.Core {
                 try {
                     // The counter lives in AppDomain data, so every assembly in the domain shares
                     // it through the same key.
-                    var d = System.AppDomain.CurrentDomain.GetData(DepthKey);
+                    var d = AppDomain.CurrentDomain.GetData(DepthKey);
                     // A value of any type other than int reads as not damaging.
                     return (d is int n) && n > 0;
                 } catch (Exception) { return false; }
@@ -82,11 +82,11 @@ namespace RedRisingCards.Core {
         internal static void End()   { Shift(-1); }
         private static void Shift(int by) {
             try {
-                var d = System.AppDomain.CurrentDomain.GetData(DepthKey);
+                var d = AppDomain.CurrentDomain.GetData(DepthKey);
                 int n = (d is int i) ? i : 0;
                 // Clamping at 0 keeps an extra End from driving the count negative and hiding the
                 // next Begin.
-                System.AppDomain.CurrentDomain.SetData(DepthKey, Mathf.Max(0, n + by));
+                AppDomain.CurrentDomain.SetData(DepthKey, Mathf.Max(0, n + by));
             } catch (Exception) { }
         }
     }

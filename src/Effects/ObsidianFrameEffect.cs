@@ -70,7 +70,7 @@ namespace RedRisingCards.Effects
             inf.Until = now + duration;
             // The FX plays locally and on every other peer.
             RPCA_Infest(target.playerID, duration);
-            if (RedRisingCards.Util.Players.Networked)
+            if (Players.Networked)
                 UnboundLib.NetworkingManager.RPC_Others(typeof(ParasiteBroodEffect), nameof(RPCA_Infest), target.playerID, duration);
             if (!logged) { logged = true; Plugin.Log?.LogInfo($"Parasite Brood: first infestation ({DrainPerSecond:0}/s for {duration:0.#}s)."); }
         }
@@ -128,7 +128,7 @@ namespace RedRisingCards.Effects
             if (heal <= 0f) return;
             // The heal is applied locally and sent to every other peer.
             RPCA_BroodHeal(player.playerID, heal);
-            if (RedRisingCards.Util.Players.Networked)
+            if (Players.Networked)
                 UnboundLib.NetworkingManager.RPC_Others(typeof(ParasiteBroodEffect), nameof(RPCA_BroodHeal), player.playerID, heal);
         }
 
@@ -137,7 +137,7 @@ namespace RedRisingCards.Effects
         [UnboundLib.Networking.UnboundRPC]
         public static void RPCA_BroodHeal(int playerID, float amount)
         {
-            Player p = RedRisingCards.Util.Players.ById(playerID);
+            Player p = Players.ById(playerID);
             if (p == null || p.data == null || p.data.dead || amount <= 0f) return;
             // Each peer applies the same amount, clamped to max health, so health stays in step
             // without sending a total.
@@ -156,7 +156,7 @@ namespace RedRisingCards.Effects
             // does not propagate.
             try
             {
-                Player target = RedRisingCards.Util.Players.ById(targetID);
+                Player target = Players.ById(targetID);
                 if (target == null || target.data == null || target.data.dead) return;
                 InfestFx fx = target.GetComponent<InfestFx>();
                 if (fx == null) fx = target.gameObject.AddComponent<InfestFx>();

@@ -12,20 +12,20 @@ namespace RedRisingCards.Effects
     /// </summary>
     public class RageKnightEffect : StackingEffect
     {
-        private UnityEngine.SpriteRenderer aura;
-        private UnityEngine.SpriteRenderer core;
-        private UnityEngine.ParticleSystem embers;
+        private SpriteRenderer aura;
+        private SpriteRenderer core;
+        private ParticleSystem embers;
         private float bodyCheck;
         private float shown;      // eased toward the live bonus
 
-        private readonly List<UnityEngine.Renderer> bodyRenderers = new List<UnityEngine.Renderer>();
+        private readonly List<Renderer> bodyRenderers = new List<Renderer>();
         private bool bodyVisible = true;
-        private static readonly UnityEngine.Color AuraColor = new UnityEngine.Color(1f, 0.16f, 0.08f, 1f);
+        private static readonly Color AuraColor = new Color(1f, 0.16f, 0.08f, 1f);
 
         /// <summary>Card cap plus the bonus from extra copies.</summary>
         internal float MaxBonus =>
-            UnityEngine.Mathf.Max(0f, Plugin.RageMaxBonus.Value
-                + UnityEngine.Mathf.Max(0f, Plugin.RageExtraCopyBonus.Value)
+            Mathf.Max(0f, Plugin.RageMaxBonus.Value
+                + Mathf.Max(0f, Plugin.RageExtraCopyBonus.Value)
                 * Extra(3));
 
         /// <summary>The live damage bonus, growing as health drops.</summary>

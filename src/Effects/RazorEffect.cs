@@ -119,7 +119,7 @@ namespace RedRisingCards.Effects
         private Coroutine resetDirRoutine;
 
         // ---------------- config ----------------
-        private static readonly UnityEngine.RaycastHit2D[] RayBuffer = new UnityEngine.RaycastHit2D[32];
+        private static readonly RaycastHit2D[] RayBuffer = new RaycastHit2D[32];
         private static readonly Collider2D[] OverlapBuffer = new Collider2D[64];
         private static readonly Dictionary<Collider2D, bool> ThinCache = new Dictionary<Collider2D, bool>();
 
@@ -321,7 +321,7 @@ namespace RedRisingCards.Effects
             deflectCooldown -= dt;
             if (throwLock > 0f) { throwLock -= dt; if (throwLock <= 0f) returnPop = 1f; }
             returnPop = Mathf.MoveTowards(returnPop, 0f, dt * 5f);
-            bool local = RedRisingCards.Util.Players.IsLocal(data);
+            bool local = Players.IsLocal(data);
 
             if (local)
             {
@@ -414,7 +414,7 @@ namespace RedRisingCards.Effects
                 if (!chargeAnnounced && chargeHeld >= AnnounceChargeAfter)
                 {
                     chargeAnnounced = true;
-                    if (RedRisingCards.Util.Players.Networked)
+                    if (Players.Networked)
                         NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Charge), player.playerID, true);
                 }
                 return;
@@ -431,7 +431,7 @@ namespace RedRisingCards.Effects
         private void StopCharging()
         {
             // An "off" is sent only if an "on" went out, keeping remote charge state paired.
-            if (chargeAnnounced && RedRisingCards.Util.Players.Networked)
+            if (chargeAnnounced && Players.Networked)
                 NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Charge), player.playerID, false);
             charging = false;
             chargeHeld = 0f;
@@ -509,7 +509,7 @@ namespace RedRisingCards.Effects
             float guardReach = Reach(form) + 0.35f;
 
             PlaySwing(aim, side, hit, hitPoint, guard, guardTime, guardCone, guardReach, lunged);
-            if (RedRisingCards.Util.Players.Networked)
+            if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Swing), player.playerID,
                     aim.x, aim.y, side, hit, hitPoint.x, hitPoint.y,
                     guard, guardTime, guardCone, guardReach, lunged);
@@ -540,7 +540,7 @@ namespace RedRisingCards.Effects
 
                 Vector2 toOther = (Vector2)other.transform.position - origin;
                 float dist = toOther.magnitude;
-                float radius = RedRisingCards.Util.Players.Radius(other);
+                float radius = Players.Radius(other);
                 // Reach is measured to the near edge of the target's body, not to its centre.
                 if (dist - radius > reach) continue;    // closest point of the body out of reach
                 if (dist > 0.01f)
@@ -752,7 +752,7 @@ namespace RedRisingCards.Effects
             float dmg = Mathf.Max(0f, Plugin.RazorLungeDamage.Value);
             if (dmg <= 0f || PlayerManager.instance == null || gun == null) return;
 
-            float reach = RedRisingCards.Util.Players.Radius(player);
+            float reach = Players.Radius(player);
             foreach (Player other in PlayerManager.instance.players)
             {
                 if (other == null || other == player || other.data == null || other.data.dead) continue;
@@ -765,7 +765,7 @@ namespace RedRisingCards.Effects
                 Vector2 closest = a + seg * t;
                 // Contact uses the segment swept this tick, so a fast lunge cannot pass through a
                 // foe between ticks.
-                if ((p - closest).magnitude > reach + RedRisingCards.Util.Players.Radius(other) + 0.3f) continue;
+                if ((p - closest).magnitude > reach + Players.Radius(other) + 0.3f) continue;
                 if (TerrainBetween(closest, p)) continue;
 
                 // The foe is marked as hit before the health and block checks, so a blocked
@@ -780,7 +780,7 @@ namespace RedRisingCards.Effects
                 h.CallTakeForce(lungeDir * Plugin.RazorKnockback.Value * 0.5f, ForceMode2D.Impulse, false, false, 0.2f);
                 Vector2 at = Vector2.Lerp(closest, p, 0.5f);           // where the edge met the body
                 LungeHitFx(at);
-                if (RedRisingCards.Util.Players.Networked)
+                if (Players.Networked)
                     NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_LungeHit), player.playerID, at.x, at.y);
             }
         }
@@ -913,7 +913,7 @@ namespace RedRisingCards.Effects
         internal static int OwnerCut(Vector2 center)
         {
             int cut = LocalCut(center.x, center.y, CutRadius, RedRisingCards.Terrain.CarveUtil.ThinThickness);
-            if (RedRisingCards.Util.Players.Networked)
+            if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Cut), center.x, center.y, CutRadius, RedRisingCards.Terrain.CarveUtil.ThinThickness);
             return cut;
         }
@@ -988,7 +988,7 @@ namespace RedRisingCards.Effects
             if (gun == null || data == null || data.dead || throwLock > 0f) return;
             sinceSwing[0] = 0f;     // the block reads as a struck blade
             ParryFx(hitPos, true);
-            if (!RedRisingCards.Util.Players.IsLocal(data) || deflectCooldown > 0f) return;
+            if (!Players.IsLocal(data) || deflectCooldown > 0f) return;
             deflectCooldown = Plugin.RazorDeflectCooldown.Value;
             Vector2 dir = Aim();
             if (dir.sqrMagnitude < 0.01f) dir = -(Vector2)forward;          // fall back to the incoming line
@@ -1001,7 +1001,7 @@ namespace RedRisingCards.Effects
             if (Time.time - lastParrySound > 0.06f)
             {
                 lastParrySound = Time.time;
-                RedRisingCards.Util.Sfx.Play("parry", deflect ? 0.9f : 0.7f,
+                Sfx.Play("parry", deflect ? 0.9f : 0.7f,
                     deflect ? UnityEngine.Random.Range(0.95f, 1.08f) : UnityEngine.Random.Range(1.15f, 1.3f));
             }
             if (!GhostCloakEffect.IsHiddenHere(player))
@@ -1074,7 +1074,7 @@ namespace RedRisingCards.Effects
                 var view = bullet.GetComponent<PhotonView>();
                 // Only the machine that owns the bullet enables cutting. Cuts are broadcast by
                 // OwnerCut, so every machine ends up with them once.
-                if (view != null ? view.IsMine : RedRisingCards.Util.Players.IsLocal(data))
+                if (view != null ? view.IsMine : Players.IsLocal(data))
                     jav.EnableCutting();
             }
         }
@@ -1104,7 +1104,7 @@ namespace RedRisingCards.Effects
             float guard = Plugin.RazorBladeGuard.Value ? Mathf.Clamp(Plugin.WillowGuardTime.Value, 0f, 2f) : 0f;
 
             PlayWhirl(aim, reach, guard, hit, hitPoint);
-            if (RedRisingCards.Util.Players.Networked)
+            if (Players.Networked)
                 NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Whirl), player.playerID,
                     aim.x, aim.y, reach, guard, hit, hitPoint.x, hitPoint.y);
 
@@ -1147,7 +1147,7 @@ namespace RedRisingCards.Effects
             catch (Exception e) { Plugin.Log?.LogWarning($"Willow Way trail failed: {e.Message}"); }
 
             if (hit) RazorFx.Flash(hitPoint, 1.5f * BodyScale(), Color.white, 0.05f);
-            RedRisingCards.Util.Sfx.Play("whirl", 0.9f, UnityEngine.Random.Range(0.95f, 1.08f));
+            Sfx.Play("whirl", 0.9f, UnityEngine.Random.Range(0.95f, 1.08f));
             GamefeelManager.GameFeel(aim * 0.3f);
         }
 
@@ -1177,7 +1177,7 @@ namespace RedRisingCards.Effects
 
         private static RazorEffect Find(int playerID)
         {
-            var p = RedRisingCards.Util.Players.ById(playerID);
+            var p = Players.ById(playerID);
             var e = p != null ? p.GetComponent<RazorEffect>() : null;
             // Effects without a bound gun are ignored, so RPCs for a player still being set up do
             // nothing.
@@ -1309,7 +1309,7 @@ namespace RedRisingCards.Effects
                     float speed = move != null ? Mathf.Max(((Vector2)move.velocity).magnitude, 25f) : 40f;
                     Vector2 back = guardAim;
                     Vector2 origin = transform.position;
-                    float minOut = RedRisingCards.Util.Players.Radius(player) + 0.55f;
+                    float minOut = Players.Radius(player) + 0.55f;
                     Vector2 catchAt = proj.transform.position;
                     if (atBody || (catchAt - origin).magnitude < minOut)
                         catchAt = origin + back * minOut;
@@ -1318,13 +1318,13 @@ namespace RedRisingCards.Effects
                     Vector2 vel = back * speed;
                     ApplyDeflect(proj, player, catchAt, vel);
                     ParryFx(at, true);
-                    if (RedRisingCards.Util.Players.Networked)
+                    if (Players.Networked)
                         NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_Deflect), view.ViewID, player.playerID,
                             catchAt.x, catchAt.y, vel.x, vel.y);
                     return true;
                 }
                 ParryFx(at, false);
-                if (RedRisingCards.Util.Players.Networked)
+                if (Players.Networked)
                     NetworkingManager.RPC_Others(typeof(RazorEffect), nameof(RPCA_BladeCut), player.playerID, at.x, at.y);
 
                 // Networked objects are destroyed through Photon by their owner. Anything else is
@@ -1370,7 +1370,7 @@ namespace RedRisingCards.Effects
         [UnboundRPC]
         public static void RPCA_Deflect(int viewID, int razorID, float px, float py, float vx, float vy)
         {
-            var p = RedRisingCards.Util.Players.ById(razorID);
+            var p = Players.ById(razorID);
             var view = PhotonView.Find(viewID);
             var proj = view != null ? view.GetComponent<ProjectileHit>() : null;
             if (proj != null) ApplyDeflect(proj, p, new Vector2(px, py), new Vector2(vx, vy));
@@ -1431,8 +1431,8 @@ namespace RedRisingCards.Effects
                 try
                 {
                     // Remote machines get an extra 0.08 s on the streak to cover RPC delay.
-                    float flight = LungeDistance / LungeSpeed + (RedRisingCards.Util.Players.IsLocal(data) ? 0.02f : 0.10f);
-                    RazorStreak.Spawn(transform, flight, RedRisingCards.Util.Players.Radius(player) * 1.5f, form.Tint);
+                    float flight = LungeDistance / LungeSpeed + (Players.IsLocal(data) ? 0.02f : 0.10f);
+                    RazorStreak.Spawn(transform, flight, Players.Radius(player) * 1.5f, form.Tint);
                 }
                 catch (Exception e) { Plugin.Log?.LogWarning($"Razor lunge streak failed: {e.Message}"); }
             }
@@ -1681,7 +1681,7 @@ namespace RedRisingCards.Effects
             int count = form.Twin ? 2 : 1;
 
             for (int i = 0; i < count; i++)
-                blades[i] = RedRisingCards.Util.Visuals.MakeWorldSprite("RR_Razor" + i, transform, art, Color.white,
+                blades[i] = Visuals.MakeWorldSprite("RR_Razor" + i, transform, art, Color.white,
                     gun.gameObject.layer, i == 0 ? 11 : 10);
         }
 

@@ -22,12 +22,12 @@ namespace RedRisingCards.Maps
         {
             byte[] bytes = SerializeJson(MapBuildCamera.Run(Build));
             if (bytes == null || bytes.Length == 0) throw new System.InvalidOperationException("Map serialized to nothing.");
-            System.IO.Directory.CreateDirectory(folder);
-            string path = System.IO.Path.Combine(folder, FileName);
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, FileName);
             // The file is only rewritten when its bytes differ, so an unchanged map leaves the
             // file untouched.
-            if (System.IO.File.Exists(path) && SameBytes(System.IO.File.ReadAllBytes(path), bytes)) return;
-            System.IO.File.WriteAllBytes(path, bytes);
+            if (File.Exists(path) && SameBytes(File.ReadAllBytes(path), bytes)) return;
+            File.WriteAllBytes(path, bytes);
             Plugin.Log?.LogInfo("Wrote map '" + MapName + "' to " + path);
         }
 

@@ -238,7 +238,7 @@ namespace RedRisingCards.Patches
 
         /// <summary>Replaces the first spawn at or after the rolled slot with the guaranteed card;
         /// a naturally rolled copy spends the guarantee.</summary>
-        internal static void ApplyGuarantee(Player picker, int spawnIndex, ref UnityEngine.GameObject result)
+        internal static void ApplyGuarantee(Player picker, int spawnIndex, ref GameObject result)
         {
             Pending pend;
             if (picker == null || result == null || !Guarantees.TryGetValue(picker.playerID, out pend))
@@ -348,7 +348,7 @@ namespace RedRisingCards.Patches
             }
         }
 
-        private static void Postfix(CardChoice __instance, ref UnityEngine.GameObject __result)
+        private static void Postfix(CardChoice __instance, ref GameObject __result)
         {
             if (rerolling || __result == null || Original == null)
             {
@@ -385,7 +385,7 @@ namespace RedRisingCards.Patches
 
                     // Invoke goes through the patched method, so nested prefixes and finalizers
                     // run but the postfix exits on rerolling.
-                    var next = Original.Invoke(__instance, null) as UnityEngine.GameObject;
+                    var next = Original.Invoke(__instance, null) as GameObject;
                     if (next == null)
                     {
                         break;
