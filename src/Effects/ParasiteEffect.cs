@@ -329,7 +329,7 @@ namespace RedRisingCards.Effects
                     // Razor platform cutting: a thin platform is cut through and the preview
                     // continues past it instead of bouncing.
                     if (cuts > 0
-                        && RedRisingCards.Terrain.CarveUtil.IsThin(hit.collider, RedRisingCards.Terrain.CarveUtil.ThinThickness))
+                        && RedRisingCards.Terrain.CarveUtil.IsThin(hit.collider))
                     {
                         cuts--;
                         CutThrough.Add(hit.collider);

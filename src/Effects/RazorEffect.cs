@@ -878,7 +878,7 @@ namespace RedRisingCards.Effects
         {
             if (c == null) return false;
             if (ThinCache.TryGetValue(c, out bool thin)) return thin;
-            thin = RedRisingCards.Terrain.CarveUtil.IsThin(c, RedRisingCards.Terrain.CarveUtil.ThinThickness);
+            thin = RedRisingCards.Terrain.CarveUtil.IsThin(c);
             ThinCache[c] = thin;
             return thin;
         }

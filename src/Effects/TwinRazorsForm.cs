@@ -195,7 +195,7 @@ namespace RedRisingCards.Effects
                 if (h.distance <= hit.distance) return false;                         // player is first
             }
             // Only platforms at most 1.3 thick count as cuttable.
-            if (!CarveUtil.IsThin(col, CarveUtil.ThinThickness)) return false;
+            if (!CarveUtil.IsThin(col)) return false;
             entry = hit.point;
             return true;
         }
